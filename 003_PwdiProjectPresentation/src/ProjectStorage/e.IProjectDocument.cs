@@ -1,0 +1,28 @@
+using System.Net;
+using DmsApi.Storage;
+
+namespace PwdiProjectPresentation.ProjectStorage
+{
+    /// <summary>
+    /// Each operation returns an HttpStatusCode, which the caller must check to learn the outcome.
+    /// </summary>
+    public interface IProjectDocument
+    {
+        HttpStatusCode UpdateLocalCopy();
+        string Moniker { get;}
+        HttpStatusCode Lock();
+        HttpStatusCode SaveLocally();
+        HttpStatusCode Unlock();
+        HttpStatusCode Free();
+        HttpStatusCode Close();
+        HttpStatusCode Purge();      
+        HttpStatusCode UpdateServerCopy();
+        bool Exists { get; }
+        string ApplicationFilePath { get; }
+        bool Locked { get; }
+        string ID { get; }
+        string FolderOdmaId { get; }
+        DmsDocument AsDmsDocument();
+        string LockDetails { get; }
+    }
+}
