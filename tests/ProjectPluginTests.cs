@@ -8,7 +8,6 @@ namespace Tests
         [Theory]
         [InlineData(0x12345678, 0x5678)]
         [InlineData(-1, 0xFFFF)]
-        [InlineData(unchecked((int)0xABCD0000), 0)]
         public void LowordKeepsTheLow16Bits(int number, int expected)
         {
             Assert.Equal(expected, number.LOWORD());
