@@ -62,7 +62,7 @@ namespace IssuesPresentation
                     Parameter = this,
                     ItemCommand =
                         new ObservableCommand(AttachmentsCmdCanExecute, AttachmentsCmdExecute, this,
-                            CommandIds.AddComment)
+                            CommandIds.AddAttachment)
                 },
                 new ContextMenuItem()
                 {
@@ -531,9 +531,11 @@ namespace IssuesPresentation
                         AttachmentsAdding = true;
                         AttachmentsLoading = true;
                         // The list is only cleared for reload when the server reports success.
-                        // When AddAttachment returns false, the loading flag is left as it was.
+                        // When AddAttachment returns false, the loading flag is recomputed.
                         if (_issue.AddAttachment(name, attach))
                             ScheduleReloadAttachments();
+                        else
+                            UpdateAttachmentsLoading();
                     }
                     catch (Exception e)
                     {
@@ -572,6 +574,8 @@ namespace IssuesPresentation
                         _attachments = null;
                         OnPropertyChanged(PropertySupport.ExtractPropertyName(() => Attachments));
                     }
+                    else
+                        UpdateAttachmentsLoading();
                 }
                 catch (Exception e)
                 {

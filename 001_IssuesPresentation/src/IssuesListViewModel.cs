@@ -351,8 +351,8 @@ namespace IssuesPresentation
 			// Dont reload while it's loading
 			if (IsLoading) return;
 
-			// Ask for new data
-			_project.RequestIssues();
+			// Ask for new data (without a project, DoLoading only clears the list)
+			_project?.RequestIssues();
 
 			// DoLoading returns at once while IsLoading is true, so the guard above and this call
 			// together keep a single background load running.
@@ -700,6 +700,12 @@ namespace IssuesPresentation
 				// Without a project there is nothing to load; clearing the user name keeps
 				// MyIssues and the "my issues" filter from matching a stale user.
 				CurrentUserFullName = null;
+
+				// The previous project's issues and counts go as well
+				CurrentApp.Dispatcher.Invoke(() => Issues.Clear());
+				OnPropertyChanged(PropertySupport.ExtractPropertyName(() => OpenedIssues));
+				OnPropertyChanged(PropertySupport.ExtractPropertyName(() => ClosedIssues));
+				OnPropertyChanged(PropertySupport.ExtractPropertyName(() => MyIssues));
 
 				return;
 			}
@@ -1057,16 +1063,14 @@ namespace IssuesPresentation
 			// Event to UI thread call
 			// These can be used to block execution of more than 1 external tool
 			ReloadCmd.RaiseCanExecuteChanged();
-			// Commands are raised here on the calling thread; the per-issue loop below runs on
-			// thread-pool threads.
+			// Commands are raised here on the calling thread, the per-issue loop below as well:
+			// the bound controls accept the notification only on their own thread.
 			CreateIssueCmd.RaiseCanExecuteChanged();
 
 			// Issues only return default context menu items
 			// or consistent lists, so it's okay to do this iteration once
 			// and then only update the commands
-			// Also: this can (should) use all the CPU cores available since
-			// there are no inter-dependencies
-			Parallel.ForEach(Issues, Issue =>
+			Issues.ToList().ForEach(Issue =>
 			{
 				// Because issues base the commands on parameters only
 				// the command themselves stay the same

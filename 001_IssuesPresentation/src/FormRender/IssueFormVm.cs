@@ -310,8 +310,9 @@ namespace IssuesPresentation.FormRender
     public void AddAttachmentCmdExecute (object parameter)
       {
       List<string> filter = new List<string>() { "*.png", "*.jpg", "*.jpeg", "*.gif", "*.tif", "*.bmp"};
+      // The provider builds the dialog filter itself, so it gets only the type name of the resource's filter text.
       var fileNames = IssueViewModel.IssuesListViewModel.SelectFileProvider.SelectFile (LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_Select_image_to_attach,
-                                                                                        LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_Images__,
+                                                                                        LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_Images__.Split ('(')[0].Trim(),
                                                                                         filter);
       if (!fileNames.Any())
         return;
