@@ -62,13 +62,14 @@ namespace Tests
         [Fact]
         public void FormWithChildrenOutsideTheNamespaceStillBinds()
         {
+            var project = new IrsProject("p1");
+            var ns = new Issue("s", "m", project, FormId).FormDefinition.DefinitionXml.DocumentElement.NamespaceURI;
             Directory.CreateDirectory(Path.Combine(_root, "forms"));
             File.WriteAllText(Path.Combine(_root, "forms", FormId + ".xml"),
-                "<Form xmlns='BentleyForms.02.00'><DataBindings><DataBinding xmlns=''><Binding>s:Issue.Priority</Binding><ElementId>p</ElementId></DataBinding></DataBindings>" +
+                "<Form xmlns='" + ns + "'><DataBindings><DataBinding xmlns=''><Binding>s:Issue.Priority</Binding><ElementId>p</ElementId></DataBinding></DataBindings>" +
                 "<Controls><Panel><Children><LabeledControl xmlns=''><ElementId>p</ElementId><Label><DisplayLabel>Prio</DisplayLabel></Label>" +
                 "<Control><Type>SelectList</Type><ListItems>[\"High\",\"Low\"]</ListItems></Control></LabeledControl></Children></Panel></Controls></Form>");
 
-            var project = new IrsProject("p1");
             var editor = BuildForm(new Issue("s", "m", project, FormId).FormDefinition, 1).PropertyEditors.Single();
 
             Assert.Equal("Priority", editor.ValueBinding.PropertyName);
