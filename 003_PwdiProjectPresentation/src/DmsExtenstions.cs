@@ -751,7 +751,7 @@ namespace PwdiProjectPresentation
         /// </summary>
         /// <param name="mappedDrivePath"></param>
         /// <returns></returns>
-        public static string GetNetworkPathFromMappedDrivePath(string mappedDrivePath)
+        public static string GetNetworkPathFromMappedDrivePath(this string mappedDrivePath)
         {
             try
             {

@@ -9,7 +9,6 @@ namespace PwdiProjectPresentation.Editors
     using PwdiProjectPresentation.ProjectPresentation;
     using PwdiProjectPresentation.ProjectStorage;
     using PwdiProjectPresentationDocument;
-    using ScopeTimer;
 
     /// <summary>
     /// View model for create project dialog window.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using PwdiProject;
-using PwdiProjectPresentation.Annotations;
 using PwdiProjectPresentation.Editors;
 using PwdiProjectPresentation.ProjectPresentation;
 using PwdiProjectPresentationDocument;

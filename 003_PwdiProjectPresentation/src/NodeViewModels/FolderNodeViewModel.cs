@@ -5,17 +5,10 @@ using System.Linq.Expressions;
 using System;
 using System.Windows;
 using DmsApi;
-using PflowCommon.Logging;
-using PflowCommon.Logging.AutoScopes;
 using PwdiProject;
-using PwdiProject.Cmn;
-using PwdiProject.ValueObjects;
-using PwdiProjectPresentation.Controls;
-using PwdiProjectPresentation.Messages.Ump;
-using PwdiProjectPresentation.ValueObjects;
+using static PwdiProjectPresentation.Messages.Ump;
 using PwdiProjectPresentation;
 using PwdiProjectPresentation.Editors;
-using PfCmn.Utils;
 using PwdiProjectPresentation.Converters;
 using PwdiProjectPresentation.FeatureTracking;
 using PwdiProjectPresentation.ConnectClient;
@@ -435,7 +428,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                             _ph.ProjectDocument.Project.PopulateDmsItems(Pfolder);
 
                             // just set root moniker
-                            if (!Folder.IsNullOrNotDms(folder))
+                            if (!DmsApi.Folder.IsNullOrNotDms(folder))
                             {
                                 Pfolder.MappedRepositoryFolder.RepositoryPath = folder.Moniker;
                             }

@@ -314,7 +314,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 {
                     // For local documents, RepositoryId is used as a file path, and the shell
                     // dialog is shown only if that file exists.
-                    if (File.Exists(Pitem.Document.RepositoryId))
+                    if (System.IO.File.Exists(Pitem.Document.RepositoryId))
                         Shell32.ShowFileProperties(Pitem.Document.RepositoryId);
                     else
                         Ump.Provider.MsgBox(string.Format(LocalizedStrings.ItemNodeViewModel_DocumentPropertiesCmdExecute_The_file_is_not_existing, Pitem.Name), LocalizedStrings.ItemNodeViewModel_DocumentPropertiesCmdExecute_Properties,
@@ -429,7 +429,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     // GetLocalPath is called with false, and the thumbnail is only built when that
                     // path is non-empty and the file exists.
                     string path = Pitem.GetLocalPath(false); 
-                    if (!string.IsNullOrEmpty(path) && File.Exists(path))
+                    if (!string.IsNullOrEmpty(path) && System.IO.File.Exists(path))
                     {
                         _preview = ThumbnailExtractor.GetThumbnail(path, 256, 256, ThumbnailOptions.ThumbnailOnly);
                         // Freezing makes the bitmap read-only, so it can be used across threads.

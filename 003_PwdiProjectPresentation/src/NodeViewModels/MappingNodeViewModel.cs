@@ -5,14 +5,8 @@ using System.Linq.Expressions;
 using System;
 using System.Windows;
 using DmsApi;
-using PflowCommon.Logging;
-using PflowCommon.Logging.AutoScopes;
 using PwdiProject;
-using PwdiProject.Cmn;
-using PwdiProject.ValueObjects;
-using PwdiProjectPresentation.Controls;
-using PwdiProjectPresentation.Messages.Ump;
-using PwdiProjectPresentation.ValueObjects;
+using static PwdiProjectPresentation.Messages.Ump;
 using PwdiProjectPresentation;
 
 namespace PwdiProjectPresentation.NodeViewModels

@@ -12,7 +12,6 @@ using DmsApi;
 using PwdiProject;
 using PwdiProjectPresentation.ConnectClient;
 using PwdiProjectPresentation.Editors;
-using PwdiProjectPresentation.Feedback;
 using PwdiProjectPresentation.FeatureTracking;
 using PwdiProjectPresentation.Messages;
 using PwdiProjectPresentation.NodeViewModels;
@@ -80,6 +79,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
             // selections.
             _pdm.PropertyChanged += (s,e) => RaiseProjectChanged();
             Notifications = new ObservableCollection<NotifyItem>();
+            UserMessageProvider.Browser = this;
 
             _paramProvider = paramProvider;
 

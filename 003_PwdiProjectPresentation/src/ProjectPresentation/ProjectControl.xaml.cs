@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System;
 using System.Linq;
-using PwdiProjectPresentation.Messages.Ump;
+using PwdiProjectPresentation.Messages;
 using PwdiProjectPresentation.NodeViewModels;
 using PwdiProject;
 

@@ -330,7 +330,7 @@ namespace PwdiProjectPresentation.ProjectShare
                 // FileShare.None holds the local file against other writers and readers for the
                 // whole upload. If another process has it open, the open fails and NotModified is
                 // returned.
-                using (var fisExclusive = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
+                using (var fisExclusive = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
                 {
                     fisExclusive.Position = 0;
                     blob.UploadFromStream(fisExclusive);
@@ -437,7 +437,7 @@ namespace PwdiProjectPresentation.ProjectShare
             {
                 // The same exclusive open as UpdateFile. Only storage errors are caught here, so
                 // an I/O error opening the file propagates to the caller.
-                using (var fisExclusive = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
+                using (var fisExclusive = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
                 {
                     fisExclusive.Position = 0;
                     blob.UploadFromStream(fisExclusive);

@@ -7,7 +7,6 @@ using DmsApi;
 using DmsApi.Storage;
 using DmsInterfaces;
 using PwdiProject;
-using PwdiProjectPresentation.ViewModels;
 using PwdiProjectPresentation.ProjectShare;
 
 namespace PwdiProjectPresentation.Utils

@@ -4,25 +4,24 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using GarlavelProject;
-using LormeRel.ConnectClient;
-using LormeRel.Editors;
-using LormeRel.Messages;
-using LormeRel.ProjectPresentation;
-using LormeRel.ProjectStorage;
-using LormeRel.Utils;
-using LormeRelDocument;
-using LormeRelDms;
-using LormeRel.FeatureTracking;
+using PwdiProject;
+using PwdiProjectPresentation.ConnectClient;
+using PwdiProjectPresentation.Editors;
+using PwdiProjectPresentation.Messages;
+using PwdiProjectPresentation.ProjectPresentation;
+using PwdiProjectPresentation.ProjectStorage;
+using PwdiProjectPresentation.Utils;
+using PwdiProjectPresentationDocument;
+using PwdiProjectPresentationDms;
+using PwdiProjectPresentation.FeatureTracking;
 using System.Net;
 using System.Windows.Forms;
-using System.ComponentModel.DataAnnotations;
 using System.IO;
 using DmsApi;
 using DmsApi.Dialogs;
-using LormeRel.ProjectShare;
+using PwdiProjectPresentation.ProjectShare;
 
-namespace LormeRel.NodeViewModels
+namespace PwdiProjectPresentation.NodeViewModels
 {
     /// <summary>
     /// Tree node for one project. Its children are the project's folders followed by the
@@ -36,7 +35,7 @@ namespace LormeRel.NodeViewModels
         public ProjectNodeViewModel(BaseTreeNodeWithCommandsVm parent, Project p, IProjectHolder ph)
             : base(parent, p, ph)
         {
-            Image = "/LormeRel;component/Images/project.png";
+            Image = "/PwdiProjectPresentation;component/Images/project.png";
         }
 
         #endregion
@@ -611,7 +610,7 @@ namespace LormeRel.NodeViewModels
             {
                 // Save As offers only the project format and only server locations: local saving
                 // and switching the data source are both turned off.
-                var fmt = SaveFormat.FromExtension(".GarlavelProj");
+                var fmt = SaveFormat.FromExtension(".PwdiProj");
                 var fmts = new List<SaveFormat> { fmt };
 
                 var dialog = new SaveDocumentDialog(Dms.Provider)
@@ -635,7 +634,7 @@ namespace LormeRel.NodeViewModels
                     // The project is first written to the saved document's path, then reopened
                     // from there as a new project document and selected. The opened project is
                     // renamed to the saved file's name without extension, for example
-                    // "Bridge.GarlavelProj" becomes "Bridge".
+                    // "Bridge.PwdiProj" becomes "Bridge".
                     _ph.ProjectDocument.Project.SaveAs(dialog.SavedDocument.ApplicationFilePath);
                     try
                     {

@@ -1,0 +1,22 @@
+namespace PwdiProjectPresentation.Converters
+{
+    using System;
+    using System.Globalization;
+    using System.Windows.Data;
+
+    public class BoolToYesNoConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A bool? without a value arrives as null.
+            if (value is bool)
+                return (bool)value ? LocalizedStrings.BoolToYesNoConverter_Convert_Yes : LocalizedStrings.BoolToYesNoConverter_Convert_No;
+            return LocalizedStrings.BoolToYesNoConverter_Convert_Not_Set;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
