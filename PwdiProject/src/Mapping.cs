@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+
+namespace PwdiProject
+{
+    public class Mapping : NamedObject
+    {
+        /// <summary>
+        /// The environment the mapping is for.
+        /// </summary>
+        public string Target { get; set; }
+
+        public MappingType Type { get; set; }
+
+        /// <summary>
+        /// Writes the mapping alone, without the project, to an XML file; false when it could not be
+        /// written.
+        /// </summary>
+        public bool ToDetachedXml(string path)
+        {
+            try
+            {
+                ProjectFile.Write(this).Save(path);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+    }
+}
