@@ -78,7 +78,7 @@ namespace PwdiProjectPresentation
         {
             // Returns null unless the folder is mapped into a ProjectWise repository. For that
             // repository type, RepositoryId is the folder's ODMA id.
-            if (pi.MappedRepositoryFolder == null || pi.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.ProjectWise)
+            if (pi.MappedRepositoryFolder == null || pi.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.DMS)
             {
                 return null;
             }
@@ -101,7 +101,7 @@ namespace PwdiProjectPresentation
 
         public static string GetPwFolderOdmaid(this ProjectFolder pi)
         {
-            if (pi.MappedRepositoryFolder == null || pi.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.ProjectWise)
+            if (pi.MappedRepositoryFolder == null || pi.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.DMS)
             {
                 return null;
             }
@@ -182,7 +182,7 @@ namespace PwdiProjectPresentation
                 return f.MappedRepositoryFolder.RepositoryId;
             }
 
-            if (f.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.ProjectWise)
+            if (f.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS)
             {
                 var conn = Dms.Provider.GetConnectionByFolder(f.MappedRepositoryFolder.RepositoryId);
                 if (conn == null)
@@ -261,7 +261,7 @@ namespace PwdiProjectPresentation
                 return fullPath;
             }
 
-            if (pi.Document.Repository.RepositoryType == RepositoryType.ProjectWise)
+            if (pi.Document.Repository.RepositoryType == RepositoryType.DMS)
             {
                 IConnection conn = null;
 
@@ -577,7 +577,7 @@ namespace PwdiProjectPresentation
 
         public static string PublishFile(this ProjectFolder pf, string sourceFileName, out string versionCreated, bool unlock = true, string versionName = null)
         {
-            if (pf.MappedRepositoryFolder == null || pf.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.ProjectWise)
+            if (pf.MappedRepositoryFolder == null || pf.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.DMS)
             {
                 versionCreated = null;
                 return null;
@@ -743,7 +743,7 @@ namespace PwdiProjectPresentation
 
         public static bool IsRevitServerItem(this ProjectItem pi)
         {
-            return pi.Document != null && pi.Document.Repository.RepositoryType == RepositoryType.RevitServer;
+            return pi.Document != null && pi.Document.Repository.RepositoryType == RepositoryType.Rs;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace PwdiProjectPresentation.Converters
                         return "/PwdiProjectPresentation;component/Images/Locations/Standards16.png";
                     case FolderRole.Backup:
                         return "/PwdiProjectPresentation;component/Images/Locations/Backup16.png";
-                    case FolderRole.XrefContenet:
+                    case FolderRole.ExternalContent:
                         return "/PwdiProjectPresentation;component/Images/Locations/XrefContent16.png";
                     case FolderRole.TransmittedForward:
                         return "/PwdiProjectPresentation;component/Images/Locations/eTransmit16.png";

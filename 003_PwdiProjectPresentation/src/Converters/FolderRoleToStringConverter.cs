@@ -24,7 +24,7 @@ namespace PwdiProjectPresentation.Converters
                         return LocalizedStrings.FolderRoleToStringConverter_Convert_Standards_Folder;
                     case FolderRole.Backup:
                         return LocalizedStrings.FolderRoleToStringConverter_Convert_Backup_Folder;
-                    case FolderRole.XrefContenet:
+                    case FolderRole.ExternalContent:
                         return LocalizedStrings.FolderRoleToStringConverter_Convert_External_Content_Folder;
                     case FolderRole.TransmittedForward:
                         return LocalizedStrings.FolderRoleToStringConverter_Convert_eTransmit_Folder;

@@ -331,7 +331,7 @@ namespace PwdiProjectPresentation.Editors
                 {
                     // A template that already holds a standards folder counts as having one, even
                     // with no PW folder picked.
-                    if (this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.StandardsFolder))
+                    if (this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.Standards))
                     {
                         return true;
                     }
@@ -387,7 +387,7 @@ namespace PwdiProjectPresentation.Editors
                     // Every mapped standards folder of the template must live in the project's
                     // datasource; an empty set passes, as All is true for no items.
                     if (!this.Template.Project.Folders.Where(
-                        f => f.FolderRole == FolderRole.StandardsFolder && f.IsPwMapped).All(
+                        f => f.FolderRole == FolderRole.Standards && f.IsPwMapped).All(
                             f => f.MappedRepositoryFolder.RepositoryId.GetDatasource() == projectDataSource))
                     {
                         this.CreateCopyOfStandardsFolder = false;
@@ -588,7 +588,7 @@ namespace PwdiProjectPresentation.Editors
 
                         // A template with its own standards folder replaces the separately picked
                         // PW folder, and browsing for one becomes disabled.
-                        if (this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.StandardsFolder))
+                        if (this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.Standards))
                         {
                             this.PwFolder = null;
                             this.BrowseProjectFolderCmd.RaiseCanExecuteChanged();
@@ -648,7 +648,7 @@ namespace PwdiProjectPresentation.Editors
                 {
                     // Assumes a non-null template has a loaded Project; the PW folder can only be
                     // picked when the template has no standards folder.
-                    return !this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.StandardsFolder);
+                    return !this.Template.Project.Folders.Any(f => f.FolderRole == FolderRole.Standards);
                 }
 
                 return true;

@@ -157,7 +157,7 @@ namespace PwdiProjectPresentation.Editors
                         Name = Dms.Dms.Provider.Folder.GetName(id);
 
                     Folder.MappedRepositoryFolder = new RepositoryObjectRef {
-                        Repository = new Repository { RepositoryType = RepositoryType.PwServer },
+                        Repository = new Repository { RepositoryType = RepositoryType.DMS },
                         RepositoryId = id,
                         RepositoryPath = Dms.Dms.Provider.Folder.GetMoniker(id),
                         OriginalName = Name
@@ -202,7 +202,7 @@ namespace PwdiProjectPresentation.Editors
                     if(CanSpecifyMapping) {
                         string requiredEnvironmet = RequiredMappingEnvironment;
                         if (Mapping == _noMappingSelected && (!string.IsNullOrEmpty(requiredEnvironmet) || Mapping.Target != requiredEnvironmet)) {
-                            Mapping m = Project.Mappings.FirstOrDefault(m1 => m1.Type == MappingType.Attribute && m1.Target == requiredEnvironmet);
+                            Mapping m = Project.Mappings.FirstOrDefault(m1 => m1.Type == MappingType.ProjMapping && m1.Target == requiredEnvironmet);
                             if(m != null) {
                                 Mapping = m;
                             }
@@ -427,7 +427,7 @@ namespace PwdiProjectPresentation.Editors
         /// Both type checks short-circuit on IsMapped, so they are safe to read on an unlinked
         /// folder.
         /// </summary>
-        public bool IsPWMapped => IsMapped && Folder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.PwServer;
+        public bool IsPWMapped => IsMapped && Folder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS;
         public bool IsProjectShareMapped => IsMapped && Folder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.ProjectShare;
 
         public bool IsPwOrShareMapped => IsPWMapped || IsProjectShareMapped;
@@ -458,7 +458,7 @@ namespace PwdiProjectPresentation.Editors
         
 
 
-        public bool CanHaveLocalBinding => Folder.FolderRole==FolderRole.Cache;
+        public bool CanHaveLocalBinding => Folder.FolderRole==FolderRole.ExternalContent;
         public bool CanHaveBinding => Folder.FolderRole != FolderRole.Working && Folder.FolderRole != FolderRole.Attachments;
 
         /// <summary>
@@ -499,7 +499,7 @@ namespace PwdiProjectPresentation.Editors
 
                 if (!IsMapped) return _requiredMappingEnv;
                 if (Folder.FolderRole == FolderRole.Working) return _requiredMappingEnv;
-                if (Folder.MappedRepositoryFolder != null && Folder.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.PwServer) return _requiredMappingEnv;
+                if (Folder.MappedRepositoryFolder != null && Folder.MappedRepositoryFolder.Repository.RepositoryType != RepositoryType.DMS) return _requiredMappingEnv;
                     
                 // The lookup goes through Folder.GetFolder().OdmaId, not
                 // MappedRepositoryFolder.RepositoryId as the Folder setter does.
@@ -532,9 +532,9 @@ namespace PwdiProjectPresentation.Editors
             {
                 var res = new List<Mapping>{_noMappingSelected};
                 if( Folder.FolderRole == FolderRole.Working) {
-                    res.AddRange(Project.Mappings.Where(m => m.Type == MappingType.AttributeAndStatus));
+                    res.AddRange(Project.Mappings.Where(m => m.Type == MappingType.DocMapping));
                 } else {
-                    res.AddRange(Project.Mappings.Where(m => m.Type == MappingType.Attribute));
+                    res.AddRange(Project.Mappings.Where(m => m.Type == MappingType.ProjMapping));
                 }
                 return res;
             }
@@ -704,7 +704,7 @@ namespace PwdiProjectPresentation.Editors
         /// Cache folders need a local folder that is both switched on and non-empty. Other roles
         /// never need one.
         /// </summary>
-        public bool NeedsBindingSpecified => Role == FolderRole.Cache && (!UsesMappedLocalFolder || string.IsNullOrEmpty(MappedLocalFolder));
+        public bool NeedsBindingSpecified => Role == FolderRole.ExternalContent && (!UsesMappedLocalFolder || string.IsNullOrEmpty(MappedLocalFolder));
 
         public bool IsPopupOpened {
             get => _isPopupOpened;

@@ -32,7 +32,7 @@ namespace PwdiProjectPresentation.Editors
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
             // Check the value of the local directory
-            if (FolderEditorViewModel.Role == FolderRole.Cache
+            if (FolderEditorViewModel.Role == FolderRole.ExternalContent
                 && FolderEditorViewModel.CanChangeLocalCacheFolder
                 && FolderEditorViewModel.UsesMappedLocalFolder)
             {

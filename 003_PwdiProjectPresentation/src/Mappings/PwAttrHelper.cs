@@ -17,7 +17,7 @@ namespace PwdiProjectPresentation.Mappings
             {
                 List<IAttributeSource> result = new List<IAttributeSource>();
 
-                var pwFolders = project.GetAllFolders().Where(f => f.MappedRepositoryFolder != null && f.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.PW);
+                var pwFolders = project.GetAllFolders().Where(f => f.MappedRepositoryFolder != null && f.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS);
                 List<ProjectFolder> connectedFolders = new List<ProjectFolder>();
                 foreach (var pwFolder in pwFolders)
                 {

@@ -39,13 +39,13 @@ namespace PwdiProjectPresentation.NodeViewModels
             // project item or document gets no flag.
             if (Attachment.ProjectItem != null && Attachment.ProjectItem.Document != null)
             {
-                if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.Context)
+                if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.DMS)
                     IsPwMapped = true;
                 else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.Local)
                     IsLocalMapped = true;
-                else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.ReferencedSourcesDocument)
+                else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.Rs)
                     IsRsMapped = true;
-                else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.A360Document)
+                else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.A360)
                     IsA360Mapped = true;
                 else if (Attachment.ProjectItem.Document.Repository.RepositoryType == RepositoryType.ProjectShare)
                     IsProjectShareMapped = true;
@@ -250,8 +250,8 @@ namespace PwdiProjectPresentation.NodeViewModels
                 var success = false;
                 // ProjectShare items are refreshed through the project document's mapped path. All
                 // others count as reloaded when a forced local path resolves to a non-empty
-                // string. A null ParentFolder throws here.
-                if (Attachment.ProjectItem.ParentFolder.FolderRole == FolderRole.ProjectShare)
+                // string.
+                if (Attachment.ProjectItem.IsProjectShareMapped)
                 {
                     _ph.ProjectDocument.GetMappedPath(Attachment.ProjectItem, true, out success);
                 } else {

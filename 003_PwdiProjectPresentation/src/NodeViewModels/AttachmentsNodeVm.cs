@@ -102,10 +102,10 @@ namespace PwdiProjectPresentation.NodeViewModels
                 foreach (var a in AttachmentSource.Attachments)
                 {
                     if (a == null || a.ProjectItem == null) continue;
-                    // This uses the same per-folder-role refresh rule as the single Reload
+                    // This uses the same per-repository refresh rule as the single Reload
                     // command. Entries without a project item are skipped, and results are
                     // ignored.
-                    if (a.ProjectItem.ParentFolder.FolderRole == FolderRole.ProjectShare)
+                    if (a.ProjectItem.IsProjectShareMapped)
                     {
                         bool t;
                         _ph.ProjectDocument.GetMappedPath(a.ProjectItem, true, out t);

@@ -50,7 +50,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                  IsPwMapped = false;
                  IsLocalMapped = false;
                  IsProjectShareMapped = false;
-                if (Pfolder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.ProjectWise)
+                if (Pfolder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS)
                 {
                     IsPwMapped = true;
                 }
@@ -453,7 +453,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                         }
 
                         //PW bounded folders hosted by project must be bounded with project on company data sourde.
-                        if (Pfolder.FolderRole == FolderRole.Design && Pfolder.IsPwMapped && _ph.ProjectDocument.IsProjectWiseHosted)
+                        if (Pfolder.FolderRole == FolderRole.Standards && Pfolder.IsPwMapped && _ph.ProjectDocument.IsProjectWiseHosted)
                         {
                             Guid projectGuid = Dms.Provider.Folder.GetConnectedProject(Pfolder.MappedRepositoryFolder.RepositoryId);        
                             if (projectGuid != Guid.Empty)
@@ -527,14 +527,14 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             get
             {
-                return Pfolder.MappedRepositoryFolder != null && Pfolder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.ProjectWise;
+                return Pfolder.MappedRepositoryFolder != null && Pfolder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS;
             }
         }
 
           public bool NeesdMapping {
             get
             {
-                return  Pfolder.FolderRole == FolderRole.Local || Pfolder.FolderRole == FolderRole.Attachment;
+                return  Pfolder.FolderRole == FolderRole.ExternalContent || Pfolder.FolderRole == FolderRole.Attachments;
             }
         }
     }

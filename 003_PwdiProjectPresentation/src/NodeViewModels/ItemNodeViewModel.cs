@@ -56,7 +56,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 // Only one flag ends up true. Each repository type returns early after setting its
                 // flag, and all flags are reset first so a changed repository does not leave a
                 // stale flag set. With no document, the flags keep their previous values.
-                if (Pitem.Document.Repository.RepositoryType == RepositoryType.Pw) { IsPwMapped = true; return;}
+                if (Pitem.Document.Repository.RepositoryType == RepositoryType.DMS) { IsPwMapped = true; return;}
                 if (Pitem.Document.Repository.RepositoryType == RepositoryType.Local) { IsLocalMapped = true; return;}
                 if (Pitem.Document.Repository.RepositoryType == RepositoryType.Rs) { IsRsMapped = true; return;}
                 if (Pitem.Document.Repository.RepositoryType == RepositoryType.A360) { IsA360Mapped = true; return; }
@@ -254,7 +254,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             try
             {
-                if (Pitem.Document.Repository.RepositoryType == RepositoryType.Pw)
+                if (Pitem.Document.Repository.RepositoryType == RepositoryType.DMS)
                 {
                     // For PW documents, the moniker from the DMS provider is opened, and a null
                     // moniker does nothing. ProjectShare opens a portal URL, and any other
@@ -288,7 +288,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         /// </summary>
         public bool DocumentPropertiesCmdCanExecute(object parameter)
         {
-            return Pitem.Document != null && (Pitem.Document.Repository.RepositoryType == RepositoryType.Pw
+            return Pitem.Document != null && (Pitem.Document.Repository.RepositoryType == RepositoryType.DMS
                                              || Pitem.Document.Repository.RepositoryType == RepositoryType.Local);
         }
 
@@ -299,7 +299,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             using (new ScopesLogger())
             {
-                if (Pitem.Document.Repository.RepositoryType == RepositoryType.Pw)
+                if (Pitem.Document.Repository.RepositoryType == RepositoryType.DMS)
                 {
                     var result = Dms.Provider.UI.DocumentProperties(Pitem.Document.RepositoryId);
                     // For PW documents, only the file-not-exists result is reported. Any other
@@ -463,7 +463,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             {
                 if (Pitem.Document == null)
                     return false;
-                if (Pitem.Document.Repository.RepositoryType != RepositoryType.Pw)
+                if (Pitem.Document.Repository.RepositoryType != RepositoryType.DMS)
                     return false;
                 return true;
             }

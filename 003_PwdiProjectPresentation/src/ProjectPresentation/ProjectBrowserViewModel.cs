@@ -696,7 +696,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                 project.Description = cpvm.Description;
                 // The working document below is always placed in the Wip folder, which is created
                 // if missing.
-                var wipFolder = CreateIfNotExist(project, FolderRole.Wip, "Work in progress");
+                var wipFolder = CreateIfNotExist(project, FolderRole.Working, "Work in progress");
                 if (!cpvm.CreateEmptyProject)
                 {
                     if (!string.IsNullOrEmpty(cpvm.WorkingDocument))
@@ -712,7 +712,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                             Type = InformationType.WorkingDesign,
                             Document = new RepositoryObjectRef
                             {
-                                Repository = new Repository { RepositoryType = RepositoryType.FileSystem },
+                                Repository = new Repository { RepositoryType = RepositoryType.Local },
                                 RepositoryId = path,
                                 RepositoryPath = path,
                                 OriginalName = name,
@@ -759,7 +759,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                         stdFolder.MappedRepositoryFolder = new RepositoryObjectRef
                         {
                             RepositoryId = pwFolder.OdmaId,
-                            Repository = new Repository { RepositoryType = RepositoryType.PwWindows },
+                            Repository = new Repository { RepositoryType = RepositoryType.DMS },
                             RepositoryPath = pwFolder.Moniker,
                             OriginalName = pwFolder.Name,
                         };
@@ -780,9 +780,9 @@ namespace PwdiProjectPresentation.ProjectPresentation
                     }
                     if (cpvm.CreateDefaultLocations)
                     {
-                        CreateIfNotExist(project, FolderRole.Wip, "Work in progress");
+                        CreateIfNotExist(project, FolderRole.Working, "Work in progress");
                         CreateIfNotExist(project, FolderRole.Standards, "Standards");
-                        CreateIfNotExist(project, FolderRole.BackUp, "Back up");
+                        CreateIfNotExist(project, FolderRole.Backup, "Back up");
                         CreateIfNotExist(project, FolderRole.Publish, "Publish");
                         CreateIfNotExist(project, FolderRole.ExternalContent, "External content");
                     }
@@ -884,7 +884,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                 ProjectDocument.Reload(true);
                 var failedDatasources = new Dictionary<string, string>();
                 string ticket = null;
-                foreach (var item in ProjectDocument.Project.ItemsFlat.Where(it => it.Document != null && it.Document.Repository.RepositoryType == RepositoryType.PwWindows))
+                foreach (var item in ProjectDocument.Project.ItemsFlat.Where(it => it.Document != null && it.Document.Repository.RepositoryType == RepositoryType.DMS))
                 {
                     // A null connection means the datasource is not connected yet. Opening in
                     // DownloadOnly mode attempts a connection and download. Its datasource is
@@ -924,7 +924,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                     // ticket is reused across calls and updated by each open or update.
                     Dms.Provider.Document.UpdateLocalCopy(item.Document.RepositoryId, UpdateDocumentFlags.ForceUpdate, out ticket);
                 }
-                foreach (var item in ProjectDocument.Project.ItemsFlat.Where(it => it.Document != null && it.Document.Repository.RepositoryType == RepositoryType.Share))
+                foreach (var item in ProjectDocument.Project.ItemsFlat.Where(it => it.Document != null && it.Document.Repository.RepositoryType == RepositoryType.ProjectShare))
                 {
                     if (item.ParentFolder.FolderRole == FolderRole.ExternalContent)
                     {

@@ -266,28 +266,28 @@ namespace LormeRel.NodeViewModels
                     // mapped to a storage location first, and cancelling that browse (the mapped
                     // flag stays false) leaves before the editor window opens, so nothing is
                     // added.
-                    if (role != FolderRole.None && role != FolderRole.Working_Folder)
+                    if (role != FolderRole.None && role != FolderRole.Working)
                     {
                         // With no explicit repository, a content, publish, family or eTransmit
                         // location defaults to ProjectWise when the project document is
                         // ProjectWise-hosted and to the cloud delivery store otherwise. The file
                         // system is only chosen when a caller passes it.
                         var repository = repositoryWhere ??
-                                         (_ph.ProjectDocument.IsProjectWiseHosted ? RepositoryType.ProjectWise : RepositoryType.ConnectDelivery);
+                                         (_ph.ProjectDocument.IsProjectWiseHosted ? RepositoryType.DMS : RepositoryType.ProjectShare);
 
-                        if (repository == RepositoryType.ProjectWise)
+                        if (repository == RepositoryType.DMS)
                         {
                             model.BrowsePwCmdExecute(null);
                             if (!model.IsPWMapped)
                                 return;
                         }
-                        else if (repository == RepositoryType.ConnectDelivery)
+                        else if (repository == RepositoryType.ProjectShare)
                         {
                             model.BrowseConnectCmdExecute(null);
                             if (!model.IsProjectShareMapped)
                                 return;
                         }
-                        else if (repository == RepositoryType.FileSystem)
+                        else if (repository == RepositoryType.Local)
                         {
                             model.BrowseLocalCmdExecute(null);
                             if (!model.IsMapped)
@@ -297,7 +297,7 @@ namespace LormeRel.NodeViewModels
 
                     // Working folders get a fixed default name, set before the editor opens so the
                     // user sees it and can still change it.
-                    if (role == FolderRole.Working_Folder)
+                    if (role == FolderRole.Working)
                         folder.Name = "Work in progress";
 
                     var window = new FolderEditorWindow
@@ -343,7 +343,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateWorkingFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Working_Folder);
+            CreateFolder(FolderRole.Working);
         }
 
         public bool CreateWorkingFolderCmdCanExecute(object parameter)
@@ -353,7 +353,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model);
+            CreateFolder(FolderRole.Content);
         }
 
         public bool CreateContentFolderCmdCanExecute(object parameter)
@@ -363,7 +363,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreatePwContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.Content, RepositoryType.DMS);
         }
 
         public bool CreatePwContentFolderCmdCanExecute(object parameter)
@@ -373,7 +373,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateShareContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.Content, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareContentFolderCmdCanExecute(object parameter)
@@ -383,7 +383,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateLocalContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.Content, RepositoryType.Local);
         }
 
         public bool CreateLocalContentFolderCmdCanExecute(object parameter)
@@ -393,7 +393,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreatePublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model);
+            CreateFolder(FolderRole.Publish);
         }
 
         public bool CreatePublishFolderCmdCanExecute(object parameter)
@@ -403,7 +403,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreatePwPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.Publish, RepositoryType.DMS);
         }
 
         public bool CreatePwPublishFolderCmdCanExecute(object parameter)
@@ -413,7 +413,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateSharePublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.Publish, RepositoryType.ProjectShare);
         }
 
         public bool CreateSharePublishFolderCmdCanExecute(object parameter)
@@ -423,7 +423,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateLocalPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.Publish, RepositoryType.Local);
         }
 
         public bool CreateLocalPublishFolderCmdCanExecute(object parameter)
@@ -433,7 +433,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family);
+            CreateFolder(FolderRole.FamPublish);
         }
 
         public bool CreateFamilyPublishFolderCmdCanExecute(object parameter)
@@ -443,7 +443,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreatePwFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.DMS);
         }
 
         public bool CreatePwFamilyPublishFolderCmdCanExecute(object parameter)
@@ -453,7 +453,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateShareFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareFamilyPublishFolderCmdCanExecute(object parameter)
@@ -463,7 +463,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateLocalFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.Local);
         }
 
         public bool CreateLocalFamilyPublishFolderCmdCanExecute(object parameter)
@@ -473,7 +473,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit);
+            CreateFolder(FolderRole.TransmittedForward);
         }
 
         public bool CreateETransmitFolderCmdCanExecute(object parameter)
@@ -483,7 +483,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreatePwETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.DMS);
         }
 
         public bool CreatePwETransmitFolderCmdCanExecute(object parameter)
@@ -493,7 +493,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateShareETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareETransmitFolderCmdCanExecute(object parameter)
@@ -503,7 +503,7 @@ namespace LormeRel.NodeViewModels
 
         public void CreateLocalETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.Local);
         }
 
         public bool CreateLocalETransmitFolderCmdCanExecute(object parameter)
