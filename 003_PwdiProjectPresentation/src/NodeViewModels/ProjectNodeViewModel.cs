@@ -265,28 +265,28 @@ namespace PwdiProjectPresentation.NodeViewModels
                     // mapped to a storage location first, and cancelling that browse (the mapped
                     // flag stays false) leaves before the editor window opens, so nothing is
                     // added.
-                    if (role != FolderRole.None && role != FolderRole.Working_Folder)
+                    if (role != FolderRole.None && role != FolderRole.Working)
                     {
                         // With no explicit repository, a content, publish, family or eTransmit
                         // location defaults to ProjectWise when the project document is
                         // ProjectWise-hosted and to the cloud delivery store otherwise. The file
                         // system is only chosen when a caller passes it.
                         var repository = repositoryWhere ??
-                                         (_ph.ProjectDocument.IsProjectWiseHosted ? RepositoryType.ProjectWise : RepositoryType.ConnectDelivery);
+                                         (_ph.ProjectDocument.IsProjectWiseHosted ? RepositoryType.DMS : RepositoryType.ProjectShare);
 
-                        if (repository == RepositoryType.ProjectWise)
+                        if (repository == RepositoryType.DMS)
                         {
                             model.BrowsePwCmdExecute(null);
                             if (!model.IsPWMapped)
                                 return;
                         }
-                        else if (repository == RepositoryType.ConnectDelivery)
+                        else if (repository == RepositoryType.ProjectShare)
                         {
                             model.BrowseConnectCmdExecute(null);
                             if (!model.IsProjectShareMapped)
                                 return;
                         }
-                        else if (repository == RepositoryType.FileSystem)
+                        else if (repository == RepositoryType.Local)
                         {
                             model.BrowseLocalCmdExecute(null);
                             if (!model.IsMapped)
@@ -296,7 +296,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
                     // Working folders get a fixed default name, set before the editor opens so the
                     // user sees it and can still change it.
-                    if (role == FolderRole.Working_Folder)
+                    if (role == FolderRole.Working)
                         folder.Name = "Work in progress";
 
                     var window = new FolderEditorWindow
@@ -342,7 +342,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateWorkingFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Working_Folder);
+            CreateFolder(FolderRole.Working);
         }
 
         public bool CreateWorkingFolderCmdCanExecute(object parameter)
@@ -352,7 +352,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model);
+            CreateFolder(FolderRole.Content);
         }
 
         public bool CreateContentFolderCmdCanExecute(object parameter)
@@ -362,7 +362,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreatePwContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.Content, RepositoryType.DMS);
         }
 
         public bool CreatePwContentFolderCmdCanExecute(object parameter)
@@ -372,7 +372,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateShareContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.Content, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareContentFolderCmdCanExecute(object parameter)
@@ -382,7 +382,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateLocalContentFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Src_Model, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.Content, RepositoryType.Local);
         }
 
         public bool CreateLocalContentFolderCmdCanExecute(object parameter)
@@ -392,7 +392,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreatePublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model);
+            CreateFolder(FolderRole.Publish);
         }
 
         public bool CreatePublishFolderCmdCanExecute(object parameter)
@@ -402,7 +402,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreatePwPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.Publish, RepositoryType.DMS);
         }
 
         public bool CreatePwPublishFolderCmdCanExecute(object parameter)
@@ -412,7 +412,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateSharePublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.Publish, RepositoryType.ProjectShare);
         }
 
         public bool CreateSharePublishFolderCmdCanExecute(object parameter)
@@ -422,7 +422,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateLocalPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Publish_Model, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.Publish, RepositoryType.Local);
         }
 
         public bool CreateLocalPublishFolderCmdCanExecute(object parameter)
@@ -432,7 +432,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family);
+            CreateFolder(FolderRole.FamPublish);
         }
 
         public bool CreateFamilyPublishFolderCmdCanExecute(object parameter)
@@ -442,7 +442,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreatePwFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.DMS);
         }
 
         public bool CreatePwFamilyPublishFolderCmdCanExecute(object parameter)
@@ -452,7 +452,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateShareFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareFamilyPublishFolderCmdCanExecute(object parameter)
@@ -462,7 +462,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateLocalFamilyPublishFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.Model_Family, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.FamPublish, RepositoryType.Local);
         }
 
         public bool CreateLocalFamilyPublishFolderCmdCanExecute(object parameter)
@@ -472,7 +472,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit);
+            CreateFolder(FolderRole.TransmittedForward);
         }
 
         public bool CreateETransmitFolderCmdCanExecute(object parameter)
@@ -482,7 +482,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreatePwETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.ProjectWise);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.DMS);
         }
 
         public bool CreatePwETransmitFolderCmdCanExecute(object parameter)
@@ -492,7 +492,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateShareETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.ConnectDelivery);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.ProjectShare);
         }
 
         public bool CreateShareETransmitFolderCmdCanExecute(object parameter)
@@ -502,7 +502,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public void CreateLocalETransmitFolderCmdExecute(object parameter)
         {
-            CreateFolder(FolderRole.eTransmit, RepositoryType.FileSystem);
+            CreateFolder(FolderRole.TransmittedForward, RepositoryType.Local);
         }
 
         public bool CreateLocalETransmitFolderCmdCanExecute(object parameter)
