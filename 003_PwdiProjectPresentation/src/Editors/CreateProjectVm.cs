@@ -104,6 +104,7 @@ namespace PwdiProjectPresentation.Editors
                 // A new template always clears the default-locations choice, so the user has to
                 // opt in again for each template.
                 this.CreateDefaultLocations = false;
+                this.OnPropertyChanged(nameof(this.CreateDefaultLocations));
                 this.OnPropertyChanged(nameof(this.Template));
                 this.OnPropertyChanged(nameof(this.CanCreateDefaultLocations));
                 this.OnPropertyChanged(nameof(this.CanCreateProject));
@@ -794,14 +795,13 @@ namespace PwdiProjectPresentation.Editors
 
                 if (string.IsNullOrEmpty(this.ProjectName))
                 {
-                    // Each warning string is expected to end with a line break, joined one after
-                    // another.
-                    warningText += LocalizedStrings.CreateProjectVm_WarningText_1;
+                    // Each warning ends with a line break, joined one after another.
+                    warningText += LocalizedStrings.Project_name_requried + "\r\n";
                 }
 
                 if (this.ProjectFolder == null && this.ConnectProjectDocument == null)
                 {
-                    warningText += LocalizedStrings.CreateProjectVm_WarningText_2;
+                    warningText += LocalizedStrings.Place_where_project_should_be_saved__required_ + "\r\n";
                 }
 
                 // Copying standards into the very folder they come from is warned about only while

@@ -144,6 +144,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
             _selectedComponentItem = null;
             _selectedPersonItem = null;
             _selectedProjectItem = null;
+            _selectedProjectNode = null;
 
             OnPropertyChanged(PropertySupport.ExtractPropertyName(() => ProjectDocument));
             OnPropertyChanged(PropertySupport.ExtractPropertyName(() => ProjectRoot));
@@ -156,6 +157,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
             CloseCmd.RaiseCanExecuteChanged();
             ReloadCmd.RaiseCanExecuteChanged();
             DownloadAllCmd.RaiseCanExecuteChanged();
+            DeleteCmd.RaiseCanExecuteChanged();
         }
 
         public void RaiseCurrentObjectUpdated(NamedObject obj)
@@ -786,7 +788,10 @@ namespace PwdiProjectPresentation.ProjectPresentation
                         CreateIfNotExist(project, FolderRole.Publish, "Publish");
                         CreateIfNotExist(project, FolderRole.ExternalContent, "External content");
                     }
-                    // The file must be saved before it is uploaded or sent to the share.
+                }
+                {
+                    // The file must be saved before it is uploaded or sent to the share, empty
+                    // projects included.
                     project.Save();
                     if (OdmaidExctenstions.IsOdmaid(projectDocId))
                     {
@@ -825,8 +830,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                         }
                     }
                 }
-                // A CreateEmptyProject request skips all population and saving above and opens the
-                // document as created.
+                // A CreateEmptyProject request skips the population above.
                 if (_pdm.OpenProject(projectDocId, RecentListViewModel, false))
                     RaiseProjectChanged();
             }
