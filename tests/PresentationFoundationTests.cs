@@ -7,8 +7,8 @@ namespace Tests
 {
     public class PresentationFoundationTests
     {
-        private const string Document = @"::ODMA\PWDI\srv:main\D00000012";
-        private const string Folder = @"::odma\PWDI\srv:main\F00000003";
+        private const string Document = @"::ODMA\DMSAPI\srv:main\D00000012";
+        private const string Folder = @"::ODMA\DMSAPI\srv:main\F00000003";
 
         // An open goes to the document system only for odmaids; a share project id goes to the share.
         [Fact]
@@ -26,7 +26,7 @@ namespace Tests
         {
             Assert.Equal("srv:main", Document.GetDatasource());
             Assert.Equal(Document.GetDatasource(), Folder.GetDatasource());
-            Assert.NotEqual(Document.GetDatasource(), @"::ODMA\PWDI\srv:other\D00000012".GetDatasource());
+            Assert.NotEqual(Document.GetDatasource(), @"::ODMA\DMSAPI\srv:other\D00000012".GetDatasource());
             Assert.Null("3f2504e0-4f89-11d3-9a0c-0305e82c3301".GetDatasource());
         }
 

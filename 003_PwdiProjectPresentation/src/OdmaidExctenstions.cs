@@ -5,7 +5,7 @@ namespace PwdiProjectPresentation
     /// <summary>
     /// Parses the ids of document-system objects. They follow the ODMA form
     /// <c>::ODMA\&lt;system&gt;\&lt;datasource&gt;\&lt;object&gt;</c>, for example
-    /// <c>::ODMA\PWDI\srv:main\D00000012</c>; any other id, such as a share project GUID, is not an odmaid.
+    /// <c>::ODMA\DMSAPI\srv:main\D00000012</c>; any other id, such as a share project GUID, is not an odmaid.
     /// </summary>
     public static class OdmaidExctenstions
     {
@@ -13,7 +13,7 @@ namespace PwdiProjectPresentation
 
         public static bool IsOdmaid(this string id)
         {
-            return id != null && id.StartsWith(Prefix, StringComparison.OrdinalIgnoreCase);
+            return id != null && id.StartsWith(Prefix, StringComparison.Ordinal);
         }
 
         /// <summary>
