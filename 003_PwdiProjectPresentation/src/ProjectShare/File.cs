@@ -116,7 +116,7 @@ namespace PwdiProjectPresentation.ProjectShare
             if (string.IsNullOrEmpty(fileName))
             {
                 HttpStatusCode code;
-                var f = ProjectShareAPI.GetFiles(_projectId, Parent.IdString, out code).FirstOrDefault(fi => fi.InstanceId == PsFile.InstanceId);
+                var f = ProjectShareAPI.GetFiles(_projectId, Parent.IdString, out code).FirstOrDefault(fi => fi.InstanceId == IdString);
                 if (f == null)
                 {
                     Ump.Provider.WriteError("Cannot find the file:" + Path, false);

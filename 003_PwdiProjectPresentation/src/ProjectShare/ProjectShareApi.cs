@@ -28,6 +28,15 @@ namespace PwdiProjectPresentation.ProjectShare
         private static Task<string> SharePortalUrl { get; set; }
 
         /// <summary>
+        /// The lookups start with the default region before the first use; a later Initialise
+        /// call replaces them.
+        /// </summary>
+        static ProjectShareAPI()
+        {
+            Initialise(null);
+        }
+
+        /// <summary>
         /// Init method, which initializes the ServiceUrl and PortalUrl based on the buddyCode argument
         /// </summary>
         /// <param name="buddyCode">Buddy code (region), 1 when not given</param>
@@ -35,8 +44,8 @@ namespace PwdiProjectPresentation.ProjectShare
         {
             // Both lookups start at once and are stored as tasks; callers block on .Result only
             // when a URL is first needed. A null buddyCode selects region 1.
-            ServiceUrl = ConnectServicesUtils.GetUriByBuddi($@"https://buddi.bentley.com/WebService/GetUrl?url={"ProjectShare.Url"}&region={buddyCode ?? 1}");
-            SharePortalUrl = ConnectServicesUtils.GetUriByBuddi($@"https://buddi.bentley.com/WebService/GetUrl?url={"ProjectSharedFederatedUI.URL"}&region={buddyCode ?? 1}");
+            ServiceUrl = ConnectServicesUtils.GetUriByBuddi($@"{Properties.Settings.Default.ProjectShareDiscoveryUrl}?url={"ProjectShare.Url"}&region={buddyCode ?? 1}");
+            SharePortalUrl = ConnectServicesUtils.GetUriByBuddi($@"{Properties.Settings.Default.ProjectShareDiscoveryUrl}?url={"ProjectSharedFederatedUI.URL"}&region={buddyCode ?? 1}");
         }
 
         /// <summary>
@@ -330,7 +339,7 @@ namespace PwdiProjectPresentation.ProjectShare
                 // FileShare.None holds the local file against other writers and readers for the
                 // whole upload. If another process has it open, the open fails and NotModified is
                 // returned.
-                using (var fisExclusive = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
+                using (var fisExclusive = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
                 {
                     fisExclusive.Position = 0;
                     blob.UploadFromStream(fisExclusive);
@@ -437,7 +446,7 @@ namespace PwdiProjectPresentation.ProjectShare
             {
                 // The same exclusive open as UpdateFile. Only storage errors are caught here, so
                 // an I/O error opening the file propagates to the caller.
-                using (var fisExclusive = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
+                using (var fisExclusive = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) // Lock file
                 {
                     fisExclusive.Position = 0;
                     blob.UploadFromStream(fisExclusive);

@@ -83,5 +83,17 @@ namespace PwdiProjectPresentation.Properties {
                 this["MaxListSize"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://buddi.bentley.com/WebService/GetUrl")]
+        public string ProjectShareDiscoveryUrl {
+            get {
+                return ((string)(this["ProjectShareDiscoveryUrl"]));
+            }
+            set {
+                this["ProjectShareDiscoveryUrl"] = value;
+            }
+        }
     }
 }
