@@ -565,7 +565,7 @@ namespace PwdiProjectPresentation.Editors
                 projectPresentationDialog.Filter = string.Format("*{0} |*{0}||", ".PwdiProj");
                 projectPresentationDialog.ReadOnly = true;
                 projectPresentationDialog.Title = LocalizedStrings.CreateProjectVm_BrowseTemplateProjectCmdExecute_Select_template_project;
-                if (projectPresentationDialog.ShowDialog() == DmsDialogResult.Ok)
+                if (projectPresentationDialog.ShowDialog() == DmsDialogResult.OK)
                 {
                     try
                     {
@@ -629,7 +629,7 @@ namespace PwdiProjectPresentation.Editors
                     true,
                     false,
                     ref selectedFolderOdmaid,
-                    true) == DmsDialogResult.Ok)
+                    true) == DmsDialogResult.OK)
             {
                 this.PwFolder = new Folder(selectedFolderOdmaid, PwdiProjectPresentationDms.Dms.Provider);
             }
@@ -737,7 +737,7 @@ namespace PwdiProjectPresentation.Editors
                 true,
                 false,
                 ref selectedFolderOdmaid,
-                true) == DmsDialogResult.Ok)
+                true) == DmsDialogResult.OK)
             {
                 this.ProjectFolder = new Folder(selectedFolderOdmaid, PwdiProjectPresentationDms.Dms.Provider);
 

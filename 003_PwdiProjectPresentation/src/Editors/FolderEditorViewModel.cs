@@ -150,7 +150,7 @@ namespace PwdiProjectPresentation.Editors
                     Folder.MappedRepositoryFolder.RepositoryId : 
                     ProjectDocument.Document.FolderOdmaId;
 
-                if (Dms.Dms.Provider.UI.SelectFolder(LocalizedStrings.FolderEditorViewModel_BrowsePwCmdExecute_Select_folder_to_link, true, false, ref id, true) == DmsApi.DmsDialogResult.DmsDialogResult_OK) {
+                if (Dms.Dms.Provider.UI.SelectFolder(LocalizedStrings.FolderEditorViewModel_BrowsePwCmdExecute_Select_folder_to_link, true, false, ref id, true) == DmsApi.DmsDialogResult.OK) {
                     // The server folder name is used only when the user has not typed a name. An
                     // existing name is kept.
                     if (string.IsNullOrEmpty(Folder.Name))

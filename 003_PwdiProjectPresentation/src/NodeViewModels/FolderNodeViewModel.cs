@@ -435,7 +435,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                             _ph.ProjectDocument.Project.PopulateDmsItems(Pfolder);
 
                             // just set root moniker
-                            if (!Folder.IsNullOrNotDms(folder))
+                            if (!DmsApi.Folder.IsNullOrNotDms(folder))
                             {
                                 Pfolder.MappedRepositoryFolder.RepositoryPath = folder.Moniker;
                             }

@@ -922,7 +922,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                         continue;
                     }
                     // ticket is reused across calls and updated by each open or update.
-                    Dms.Provider.Document.UpdateLocalCopy(item.Document.RepositoryId, UpdateDocumentFlags.ForceUpdate, out ticket);
+                    Dms.Provider.Document.UpdateLocalCopy(item.Document.RepositoryId, UpdateDocumentFlags.Force, out ticket);
                 }
                 foreach (var item in ProjectDocument.Project.ItemsFlat.Where(it => it.Document != null && it.Document.Repository.RepositoryType == RepositoryType.Share))
                 {

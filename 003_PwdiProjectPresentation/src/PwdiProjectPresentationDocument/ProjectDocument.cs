@@ -78,7 +78,7 @@ namespace PwdiProjectPresentationDocument
                         if (!IsConnected)
                         {
                             bool reConfirmNeeded = true;
-                            PwdiProjectPresentationDms.Dms.Provider.Document.Open(Odmaid, DmsApi.OpenDocumentMode.Read, ref path, ref reConfirmNeeded);
+                            PwdiProjectPresentationDms.Dms.Provider.Document.Open(Odmaid, DmsApi.OpenDocumentMode.ReadOnly, ref path, ref reConfirmNeeded);
                         }
                         _document = new ProjectStorage.PwProjectDocument(DmsApi.Storage.DmsDocument.FromOdmaid(PwdiProjectPresentationDms.Dms.Provider, Odmaid));
                     }
