@@ -391,7 +391,7 @@ namespace PwdiProjectPresentation
                         }
                     }
 
-                    fullPath = pFile.DownloadTo(localPath);
+                    fullPath = pFile.DownloadTo(localPath, pi.Name);
                 }
             }
 

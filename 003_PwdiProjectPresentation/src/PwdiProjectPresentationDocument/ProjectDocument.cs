@@ -347,7 +347,7 @@ namespace PwdiProjectPresentationDocument
                         }
                         catch
                         {
-                            Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_GetMappedPath_Failed_to_update_document___0___in_mapped_location, docPath), errorsVisibleForUser);
+                            Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_GetMappedPath_Failed_to_update_document___0___in_mapped_location, docPath, linkPath), errorsVisibleForUser);
                         }                        
                     }
                     return linkPath;
@@ -372,14 +372,13 @@ namespace PwdiProjectPresentationDocument
             // symlink creation
             string name = Path.GetFileName(localPath);
             string linkPath = pitm.ParentFolder.MappedLocalFolder;
-            linkPath = Path.Combine(linkPath, name);
             
-            // This check runs after Path.Combine, which throws on a null folder.
             if (string.IsNullOrEmpty(linkPath))
             {
                 Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_resolve_mapping_folder, localPath), errorsVisibleForUser);
                 return null;
             }
+            linkPath = Path.Combine(linkPath, name);
 
             if (!Project.UseCopyInsteadSymbolicLink)
             {
@@ -397,7 +396,7 @@ namespace PwdiProjectPresentationDocument
                         }
                         catch
                         {
-                            Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_update_document_link, linkPath), errorsVisibleForUser);
+                            Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_update_document_link, linkPath, localPath), errorsVisibleForUser);
                             return null;
                         }
                     }
@@ -432,7 +431,7 @@ namespace PwdiProjectPresentationDocument
                     // otherwise the item is refused, so another document's link is left alone.
                     if (linkTarget.ToLower() != linkPath.ToLower() && !linkTarget.LooksLikeDmsPath())
                     {
-                        Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__is_already_linked_to_other_document, linkPath), errorsVisibleForUser);
+                        Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__is_already_linked_to_other_document, linkPath, linkTarget), errorsVisibleForUser);
                         return null;
                     }
                     try
@@ -441,7 +440,7 @@ namespace PwdiProjectPresentationDocument
                     }
                     catch
                     {
-                        Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_delete_symbolic_link_to_document, linkPath), errorsVisibleForUser);
+                        Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_delete_symbolic_link_to_document, linkPath, linkTarget), errorsVisibleForUser);
                         return null;
                     }
                 }
@@ -459,7 +458,7 @@ namespace PwdiProjectPresentationDocument
                 }
                 catch
                 {
-                    Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_update_document, linkPath), errorsVisibleForUser);
+                    Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_update_document, linkPath, pitm.Name), errorsVisibleForUser);
                     return null;
                 }
             }
@@ -467,7 +466,7 @@ namespace PwdiProjectPresentationDocument
             {
                 if (!Utils.SymbolicLink.CreateFileLink(linkPath, localPath))
                 {
-                    Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_link_document, localPath), errorsVisibleForUser);
+                    Ump.Provider.WriteError(String.Format(LocalizedStrings.ProjectDocument_CreateItemCopy__cannot_link_document, localPath, linkPath), errorsVisibleForUser);
                     return null;
                 }
             }

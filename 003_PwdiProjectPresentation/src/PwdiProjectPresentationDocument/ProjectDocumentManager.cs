@@ -136,7 +136,7 @@ namespace PwdiProjectPresentationDocument
                             {
                                 if (responceCode == HttpStatusCode.OK)
                                 {
-                                    if (MessageBoxResult.Yes == Ump.Provider.MsgBox(string.Format(LocalizedStrings.ProjectDocumentManager_OpenProject_, item.Moniker), LocalizedStrings.ProjectDocumentManager_OpenProject_Open_project, MessageBoxButton.YesNo, MessageBoxImage.Error))
+                                    if (MessageBoxResult.Yes == Ump.Provider.MsgBox(string.Format(LocalizedStrings.ProjectDocumentManager_OpenProject_Cannot_open_the_project_0_Would_you_like_to_remove_it_from_Recent_Projects_list_, item.Moniker), LocalizedStrings.ProjectDocumentManager_OpenProject_Open_project, MessageBoxButton.YesNo, MessageBoxImage.Error))
                                         list.RemoveProjectItem(item);
                                 }
                                 else

@@ -237,7 +237,7 @@ namespace PwdiProjectPresentation.Utils
 
             var foldersToDelete =
                 projectFolder.Folders
-                             .Where(f => f.IsPwMapped && !actualFolderIds.Contains(f.MappedRepositoryFolder.RepositoryId))
+                             .Where(f => f.IsProjectShareMapped && !actualFolderIds.Contains(f.MappedRepositoryFolder.RepositoryId))
                              .ToList();
             if (foldersToDelete.Any())
             {
