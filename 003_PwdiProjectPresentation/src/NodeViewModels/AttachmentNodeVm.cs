@@ -208,7 +208,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             {
                 if (!writeLock.Locked)
                 {
-                    Ump.Provider.MsgBox(LocalizedStrings.AttachmentNodeVm_DetachCmdExecute_Cannot_lock_project, LocalizedStrings.AttachmentNodeVm_RenameCmdExecute_Edit_attachment,
+                    Ump.Provider.MsgBox(LocalizedStrings.AttachmentNodeVm_DetachCmdExecute_Cannot_lock_project, string.Format(LocalizedStrings.AttachmentNodeVm_RenameCmdExecute_Edit_attachment, Attachment.Name),
                                 MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
@@ -243,7 +243,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 if (Attachment == null) return;
                 if (Attachment.ProjectItem == null)
                 {
-                    Ump.Provider.MsgBox(LocalizedStrings.AttachmentNodeVm_ReloadCmdExecute_Cannot_find_the_project_item_,
+                    Ump.Provider.MsgBox(string.Format(LocalizedStrings.AttachmentNodeVm_ReloadCmdExecute_Cannot_find_the_project_item_, Attachment.Name, _ph.ProjectDocument.Project.Name),
                                 LocalizedStrings.AttachmentNodeVm_ReloadCmdExecute_Reload_Reference, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }

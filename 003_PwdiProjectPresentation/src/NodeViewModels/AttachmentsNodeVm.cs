@@ -118,7 +118,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public virtual Boolean ReloadAllAttachmentsCmdCanExecute(object parameter)
         {
-            return (AttachmentSource != null && !(AttachmentSource is ProjectItem));
+            return AttachmentSource != null;
         }
 
         public void AttachCmdExecute(object parameter)
@@ -147,7 +147,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     if (pi != null)
                     {
                         var att = new Attachment() { ProjectItem = pi, AttachmentType = pi.Type, MasterObject = AttachmentSource, Name = pi.Name };
-                        var editor = new AttachmentEditorWindow { Title = LocalizedStrings.AttachmentsNodeVm_AttachCmdExecute_Create_attachment, DataContext = att };
+                        var editor = new AttachmentEditorWindow { Title = string.Format(LocalizedStrings.AttachmentsNodeVm_AttachCmdExecute_Create_attachment, pi.Name), DataContext = att };
                         // The attachment is added to the source only when the user confirms the
                         // editor, so cancelling leaves the model unchanged.
                         if (editor.ShowDialog() == true)

@@ -176,7 +176,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             {
                 // A custom editor from the observer takes precedence over the default rename
                 // window.
-                Window wnd = ObservableCommand.Observer.GetCustomEditor(Object);
+                Window wnd = ObservableCommand.Observer?.GetCustomEditor(Object);
                 if (wnd != null)
                 {
                     return wnd;
@@ -206,7 +206,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     if (Object == null)
                     {
                         Messages.Ump.Provider.MsgBox(
-                            LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project,
+                            string.Format(LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project, Name),
                             LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_Edit, MessageBoxButton.OK,
                             MessageBoxImage.Error);
                         return;
@@ -256,7 +256,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     if (Object == null)
                     {
                         Messages.Ump.Provider.MsgBox(
-                            LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project,
+                            string.Format(LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project, Name),
                             LocalizedStrings.BaseTreeNodeWithCommandsVm_DeleteCmdExecute_Delete, MessageBoxButton.OK,
                             MessageBoxImage.Error);
                         return;

@@ -264,7 +264,8 @@ namespace PwdiProjectPresentation.NodeViewModels
                         {
                             Project = _ph.ProjectDocument.Project,
                             ProjectDocument = _ph.ProjectDocument,
-                            Folder = newFolder
+                            Folder = newFolder,
+                            ParameterProvider = _ph.ParameterProvider
                         }
                     };
 

@@ -200,12 +200,12 @@ namespace PwdiProjectPresentation.NodeViewModels
                     // project is locked.
                     if (Object == null)
                     {
-                        Ump.Provider.MsgBox(LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project, LocalizedStrings.Exclude_item,
+                        Ump.Provider.MsgBox(string.Format(LocalizedStrings.BaseTreeNodeWithCommandsVm_RenameCmdExecute_The_object_is_not_found_in_the_project, Name), LocalizedStrings.Exclude_item,
                                             MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
 
-                    if (Ump.Provider.MsgBox(string.Format(LocalizedStrings.ExcludeConfirmation, Object.Name), LocalizedStrings.Exclude_item,
+                    if (Ump.Provider.MsgBox(string.Format(LocalizedStrings.BaseTreeNodeWithCommandsVm_DeleteCmdExecute_Do_you_want_to_delete____0____, Object.Name), LocalizedStrings.Exclude_item,
                                         MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         // NeedUpdate is set as soon as the user confirms, before

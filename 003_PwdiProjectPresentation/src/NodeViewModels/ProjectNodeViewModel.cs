@@ -178,6 +178,14 @@ namespace PwdiProjectPresentation.NodeViewModels
                         },
                     new ContextMenuItem
                         {
+                            Name = LocalizedStrings.AssociateProject,
+                            Parameter = Object,
+                            ItemCommand = new ObservableCommand(AssignConnectedProjectCmdCanExecute,
+                                                                AssignConnectedProjectCmdExecute, Object,
+                                                                CommandId.AssingnConnectedProject)
+                        },
+                    new ContextMenuItem
+                        {
                             Name = LocalizedStrings.ProjectNodeViewModel_UpdateContextMenu_Save_As___,
                             Parameter = Object,
                             ItemCommand = new ObservableCommand(SaveAsCmdCanExecute,
@@ -770,7 +778,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     var status = info.Free();
                     if (status == HttpStatusCode.OK)
                     {
-                        Ump.Provider.MsgBox(LocalizedStrings.ProjectNodeViewModel_UnlockCmdExecute_The_project_is_not_unlocked_, LocalizedStrings.ProjectNodeViewModel_UnlockCmdExecute_Project_unlock,
+                        Ump.Provider.MsgBox(LocalizedStrings.ProjectNodeViewModel_UnlockCmdExecute_The_project_is_not_locked_, LocalizedStrings.ProjectNodeViewModel_UnlockCmdExecute_Project_unlock,
                             MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
                     else
@@ -804,7 +812,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 return;
             }
 
-            if (Ump.Provider.MsgBox(LocalizedStrings.ProjectNodeViewModel_DeleteProjectCmdExecute_, LocalizedStrings.ProjectNodeViewModel_DeleteProjectCmdExecute_Delete_project,
+            if (Ump.Provider.MsgBox(string.Format(LocalizedStrings.ProjectNodeViewModel_DeleteProjectCmdExecute_, Project.Name), LocalizedStrings.ProjectNodeViewModel_DeleteProjectCmdExecute_Delete_project,
                                         MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 // The project is closed only after the server confirms the delete with 200. On any

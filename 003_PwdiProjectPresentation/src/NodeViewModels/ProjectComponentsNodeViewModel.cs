@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using PwdiProject;
+using PwdiProjectPresentation.Editors;
+using PwdiProjectPresentation.ProjectPresentation;
+
+namespace PwdiProjectPresentation.NodeViewModels
+{
+    /// <summary>
+    /// Root of the components tree, bound to the project like ProjectNodeViewModel. No node class
+    /// shows the project's component types, so the node has no children.
+    /// </summary>
+    public class ProjectComponentsNodeViewModel : BaseTreeNodeWithCommandsVm
+    {
+        public ProjectComponentsNodeViewModel(BaseTreeNodeWithCommandsVm parent, Project p, IProjectHolder ph)
+            : base(parent, p, ph)
+        {
+            Image = "/PwdiProjectPresentation;component/Images/project.png";
+        }
+
+        private Project Project
+        {
+            get { return Object as Project; }
+        }
+
+        protected override void UpdateContextMenu()
+        {
+            _contextMenuItems = new List<ContextMenuItem>
+                {
+                    new ContextMenuItem
+                        {
+                            Name = LocalizedStrings.ItemNodeViewModel_UpdateContextMenu_Properties___,
+                            Parameter = Object,
+                            ItemCommand = new ObservableCommand(RenameCmdCanExecute,
+                                                                RenameCmdExecute, Object, CommandId.Properties)
+                        }
+                };
+
+            base.UpdateContextMenu();
+        }
+
+        public override ObservableCollection<BaseTreeNodeVm> Children
+        {
+            get { return _children ?? (_children = new ObservableCollection<BaseTreeNodeVm>()); }
+        }
+
+        protected override Window EditorDialog
+        {
+            get
+            {
+                return new ProjectPropertiesWindow
+                    {
+                        Title = string.Format(LocalizedStrings.ProjectComponentsNodeViewModel_EditorDialog_Project___0___Properties, Project.Name),
+                        DataContext = Project
+                    };
+            }
+        }
+    }
+}
