@@ -28,6 +28,15 @@ namespace PwdiProjectPresentation.ProjectShare
         private static Task<string> SharePortalUrl { get; set; }
 
         /// <summary>
+        /// The lookups start with the default region before the first use; a later Initialise
+        /// call replaces them.
+        /// </summary>
+        static ProjectShareAPI()
+        {
+            Initialise(null);
+        }
+
+        /// <summary>
         /// Init method, which initializes the ServiceUrl and PortalUrl based on the buddyCode argument
         /// </summary>
         /// <param name="buddyCode">Buddy code (region), 1 when not given</param>
@@ -35,8 +44,8 @@ namespace PwdiProjectPresentation.ProjectShare
         {
             // Both lookups start at once and are stored as tasks; callers block on .Result only
             // when a URL is first needed. A null buddyCode selects region 1.
-            ServiceUrl = ConnectServicesUtils.GetUriByBuddi($@"https://buddi.bentley.com/WebService/GetUrl?url={"ProjectShare.Url"}&region={buddyCode ?? 1}");
-            SharePortalUrl = ConnectServicesUtils.GetUriByBuddi($@"https://buddi.bentley.com/WebService/GetUrl?url={"ProjectSharedFederatedUI.URL"}&region={buddyCode ?? 1}");
+            ServiceUrl = ConnectServicesUtils.GetUriByBuddi($@"{Properties.Settings.Default.ProjectShareDiscoveryUrl}?url={"ProjectShare.Url"}&region={buddyCode ?? 1}");
+            SharePortalUrl = ConnectServicesUtils.GetUriByBuddi($@"{Properties.Settings.Default.ProjectShareDiscoveryUrl}?url={"ProjectSharedFederatedUI.URL"}&region={buddyCode ?? 1}");
         }
 
         /// <summary>
