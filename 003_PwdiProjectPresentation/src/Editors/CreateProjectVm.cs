@@ -564,7 +564,7 @@ namespace PwdiProjectPresentation.Editors
                 projectPresentationDialog.Filter = string.Format("*{0} |*{0}||", ".PwdiProj");
                 projectPresentationDialog.ReadOnly = true;
                 projectPresentationDialog.Title = LocalizedStrings.CreateProjectVm_BrowseTemplateProjectCmdExecute_Select_template_project;
-                if (projectPresentationDialog.ShowDialog() == DmsDialogResult.Ok)
+                if (projectPresentationDialog.ShowDialog() == DmsDialogResult.OK)
                 {
                     try
                     {
@@ -628,7 +628,7 @@ namespace PwdiProjectPresentation.Editors
                     true,
                     false,
                     ref selectedFolderOdmaid,
-                    true) == DmsDialogResult.Ok)
+                    true) == DmsDialogResult.OK)
             {
                 this.PwFolder = new Folder(selectedFolderOdmaid, PwdiProjectPresentationDms.Dms.Provider);
             }
@@ -736,7 +736,7 @@ namespace PwdiProjectPresentation.Editors
                 true,
                 false,
                 ref selectedFolderOdmaid,
-                true) == DmsDialogResult.Ok)
+                true) == DmsDialogResult.OK)
             {
                 this.ProjectFolder = new Folder(selectedFolderOdmaid, PwdiProjectPresentationDms.Dms.Provider);
 
