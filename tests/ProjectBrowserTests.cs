@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DmsApi;
+using DmsApi.Storage;
+using PwdiProject;
+using PwdiProjectPresentation;
+using PwdiProjectPresentation.Editors;
+using PwdiProjectPresentation.ProjectPresentation;
+using PwdiProjectPresentation.ProjectStorage;
+using PwdiProjectPresentationDms;
+using PwdiProjectPresentationDocument;
+using Xunit;
+
+namespace Tests
+{
+    // The project browser over the document-system replacement (stubs/DmsApi). The browser's view
+    // model, its windows and every path that writes a message (Ump.Provider) name WPF types, so under
+    // Mono these tests take the recent list, the settings, the create-project dialog's model and the
+    // folder editor's model, and replay the creation steps of ProjectBrowserViewModel.NewCmdExecute.
+    public class ProjectBrowserTests
+    {
+        static ProjectBrowserTests()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_ROOT")))
+                Environment.SetEnvironmentVariable("DMSAPI_ROOT", Path.Combine(Path.GetTempPath(), "dmsapi-tests"));
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_USER")))
+                Environment.SetEnvironmentVariable("DMSAPI_USER", "alice");
+        }
+
+        static string Id(string ds, string obj)
+        {
+            return @"::ODMA\DMSAPI\" + ds + @"\" + obj;
+        }
+
+        // Folders: F1 Projects, F2 Templates, F3 Standards (with one document); logged in.
+        static string NewDatasource(string name = null)
+        {
+            var ds = name ?? "ds" + Guid.NewGuid().ToString("N");
+            var dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("DMSAPI_ROOT"), ds)).FullName;
+            File.WriteAllText(Path.Combine(dir, "datasource.xml"),
+                "<Datasource><Folder Id='1' Name='Projects'/><Folder Id='2' Name='Templates'/><Folder Id='3' Name='Standards'/></Datasource>");
+            Assert.True(Dms.Provider.GetConnectionByFolder(Id(ds, "F1")).Login());
+            CheckIn(Id(ds, "F3"), "title.dwg", "title");
+            return ds;
+        }
+
+        static string CheckIn(string folderId, string fileName, string content)
+        {
+            var path = fileName;
+            var id = Dms.Provider.Document.Create(new Folder(folderId, Dms.Provider), fileName, ref path, "");
+            File.WriteAllText(path, content);
+            Assert.True(Dms.Provider.Document.UnLock(id, true));
+            return id;
+        }
+
+        static string CheckInProject(string folderId, string fileName, Action<Project> fill)
+        {
+            var temp = Path.GetTempFileName();
+            var project = new Project(temp) { Name = Path.GetFileNameWithoutExtension(fileName) };
+            fill(project);
+            Assert.True(project.Save());
+            return CheckIn(folderId, fileName, File.ReadAllText(temp));
+        }
+
+        // As CreateProjectVm.BrowseTemplateProjectCmdExecute and ProjectDocumentManager.OpenProject
+        // read a project document.
+        static ProjectDocument Open(string odmaid)
+        {
+            var doc = DmsDocument.FromOdmaid(Dms.Provider, odmaid);
+            doc.UpdateLocalCopy(UpdateDocumentFlags.Force);
+            return (ProjectDocument)Activator.CreateInstance(typeof(ProjectDocument), BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new object[] { new PwProjectDocument(doc) }, null);
+        }
+
+        static RepositoryObjectRef DmsRef(string folderId)
+        {
+            return new RepositoryObjectRef { Repository = new Repository { RepositoryType = RepositoryType.DMS }, RepositoryId = folderId };
+        }
+
+        [Fact]
+        public void RecentListKeepsTheLatestFirstWithinTheSizeFromSettingsAndPersistsIt()
+        {
+            var ds = NewDatasource();
+            var docs = new[] { "A", "B", "C", "D" }.Select(n => new PwProjectDocument(DmsDocument.FromOdmaid(Dms.Provider,
+                CheckInProject(Id(ds, "F1"), n + ".PwdiProj", p => { })))).ToList();
+            var settings = new SettingsViewModel();
+            settings.SelectedRecentListSize = 3;
+            var stored = new StringCollection { "p1;projects/Old.PwdiProj" };
+            var list = new RecentListViewModel(null, () => stored);
+            Assert.Equal("Old.PwdiProj", list.Items.Single().Name);
+
+            docs.ForEach(list.AddProjectDocument);
+            list.AddProjectDocument(docs[1]);
+
+            Assert.Equal(new[] { "B.PwdiProj", "D.PwdiProj", "C.PwdiProj" }, list.Items.Select(i => i.Name));
+            Assert.Equal(docs[1].ID + ";" + docs[1].Moniker + ";B.PwdiProj", stored[0]);
+            Assert.True(list.Items[0].IsProjectWise);
+            list.RemoveProjectItem(list.Items[1]);
+            Assert.Equal(new[] { "B.PwdiProj", "C.PwdiProj" },
+                new RecentListViewModel(null, () => stored).Items.Select(i => i.Name));
+            settings.SelectedRecentListSize = 7;
+        }
+
+        [Fact]
+        public void ProjectCreatedFromATemplateInTheDocumentSystemTakesTheTemplateContent()
+        {
+            var ds = NewDatasource();
+            var templateId = CheckInProject(Id(ds, "F2"), "Template.PwdiProj", p =>
+            {
+                p.Add(new ProjectFolder { Name = "Wip", FolderRole = FolderRole.Working });
+                p.Add(new ProjectFolder { Name = "Std", FolderRole = FolderRole.Standards, PopulateWithBoundContent = true, MappedRepositoryFolder = DmsRef(Id(ds, "F3")) });
+            });
+            var vm = new CreateProjectVm { ProjectFolder = new Folder(Id(ds, "F1"), Dms.Provider), ProjectName = "Bridge", CreateDefaultLocations = true };
+            var changed = new List<string>();
+            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            vm.Template = Open(templateId);
+
+            Assert.True(vm.CanCreateProject && vm.HaveStandardsFolder && vm.CanCopyHaveStandardsFolder);
+            Assert.False(vm.BrowsePwFolderCmd.CanExecute(null));
+            Assert.False(vm.CreateDefaultLocations);
+            Assert.Contains("CreateDefaultLocations", changed);
+
+            // ProjectBrowserViewModel.NewCmdExecute, document-system store, template branch
+            var filename = vm.ProjectFilename;
+            var id = Dms.Provider.Document.Create(vm.ProjectFolder, vm.ProjectName, ref filename, vm.Description);
+            var moniker = Dms.Provider.DocumentInfo.GetFileName(id);
+            vm.Template.Project.SaveAs(moniker);
+            var project = new Project(moniker);
+            project.Load();
+            project.Name = vm.ProjectName;
+            Assert.True(project.Save());
+            Assert.True(Dms.Provider.Document.SaveLocally(id) && Dms.Provider.Document.UpdateServerCopy(id) && Dms.Provider.Document.UnLock(id, true));
+
+            Dms.Provider.Document.Purge(id);
+            var created = Open(id);
+            Assert.Equal("Bridge", created.Name);
+            Assert.Equal(new[] { "Wip", "Std" }, created.Project.Folders.Select(f => f.Name));
+            Assert.Equal(Id(ds, "F3"), created.Project.Folders.Last().MappedRepositoryFolder.RepositoryId);
+        }
+
+        [Fact]
+        public void CreateDialogAllowsTheStandardsCopyOnlyWithinTheProjectDatasource()
+        {
+            var ds = NewDatasource();
+            var other = NewDatasource();
+            var vm = new CreateProjectVm { ProjectFolder = new Folder(Id(ds, "F1"), Dms.Provider) };
+            Assert.Equal(LocalizedStrings.Project_name_requried, vm.WarningText);
+
+            vm.PwFolder = new Folder(Id(other, "F3"), Dms.Provider);
+            Assert.False(vm.CanCopyHaveStandardsFolder);
+            Assert.False(vm.CreateCopyOfStandardsFolder);
+            vm.CreateCopyOfStandardsFolder = true;
+            vm.PwFolder = new Folder(Id(ds, "F3"), Dms.Provider);
+            Assert.True(vm.CanCopyHaveStandardsFolder && vm.CreateCopyOfStandardsFolder);
+
+            vm.WorkingDocument = "C:\\models\\central.rvt";
+            vm.CreateEmptyProject = true;
+            Assert.Null(vm.PwFolder);
+            Assert.Null(vm.WorkingDocument);
+            Assert.False(vm.BrowseTemplateProjectCmd.CanExecute(null) || vm.BrowsePwFolderCmd.CanExecute(null));
+        }
+
+        [Fact]
+        public void FolderEditorAppliesADocumentSystemLinkAndKeepsOnlyMappingsOfTheRole()
+        {
+            var ds = NewDatasource();
+            var project = new Project(Path.GetTempFileName());
+            var docMapping = new Mapping { Name = "doc", Type = MappingType.DocMapping };
+            project.Mappings.Add(docMapping);
+            project.Mappings.Add(new Mapping { Name = "proj", Type = MappingType.ProjMapping });
+            var folder = new ProjectFolder { Name = "Std", FolderRole = FolderRole.Working, MappedRepositoryFolder = DmsRef(Id(ds, "F3")) };
+            project.Add(folder);
+            var vm = new FolderEditorViewModel { Project = project, Folder = folder, NamingRule = "$A$_$B" };
+
+            Assert.True(vm.IncorrectNamingFormat);
+            Assert.Equal(new[] { null, "doc" }, vm.Mappings.Select(m => m.Name));
+            vm.Mapping = docMapping;
+            vm.Role = FolderRole.Standards;
+            Assert.Null(folder.AttributeMapping);
+            Assert.Equal(new[] { null, "proj" }, vm.Mappings.Select(m => m.Name));
+
+            vm.BindFolderContent = true;
+            vm.ApplyChangesToObject();
+            Assert.Equal(new[] { "title.dwg" }, folder.Items.Select(i => i.Name));
+            Assert.False(vm.CanRemap);
+        }
+    }
+}
