@@ -19,7 +19,7 @@ namespace Tests
 {
     // Projects kept in the document-system replacement (stubs/DmsApi). Each test has a datasource of
     // its own under DMSAPI_ROOT. Paths that write a message (Ump.Provider), the cloud share, and the
-    // mapped local copies (the Windows link API) cannot run under Mono; they are not tested here.
+    // mapped local copies (the Windows link API, even in copy mode) cannot run under Mono.
     public class ProjectDocumentTests
     {
         static ProjectDocumentTests()
@@ -68,7 +68,8 @@ namespace Tests
             return id;
         }
 
-        // As ProjectDocumentManager.OpenProject opens a document-system project.
+        // As ProjectDocumentManager.OpenProject opens a document-system project (OpenProject itself
+        // names message-box types, so it cannot run under Mono; SelectProject and Close can).
         static ProjectDocument Open(string odmaid)
         {
             var document = new PwProjectDocument(DmsDocument.FromOdmaid(Dms.Provider, odmaid));
@@ -96,6 +97,16 @@ namespace Tests
             Assert.False(pd.CheckedOut);
             Assert.Equal(id, pd.Document.ID);
             Assert.Equal(Id(ds, "F1"), pd.Document.FolderOdmaId);
+
+            var manager = new ProjectDocumentManager();
+            var current = new List<ProjectDocument>();
+            manager.PropertyChanged += (s, e) => current.Add(manager.CurrentProject);
+            Assert.True(manager.SelectProject(pd));
+            using (new ProjectDocumentLocker(manager))
+                Assert.False(manager.SelectProject(Open(CheckInProject(NewDatasource()))));
+            Assert.Same(pd, manager.CurrentProject);
+            manager.CloseCurrentProject();
+            Assert.Equal(new[] { null, pd, null }, current);
         }
 
         [Fact]
