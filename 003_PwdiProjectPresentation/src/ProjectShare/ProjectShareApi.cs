@@ -28,15 +28,6 @@ namespace PwdiProjectPresentation.ProjectShare
         private static Task<string> SharePortalUrl { get; set; }
 
         /// <summary>
-        /// The lookups start with the default region before the first use; a later Initialise
-        /// call replaces them.
-        /// </summary>
-        static ProjectShareAPI()
-        {
-            Initialise(null);
-        }
-
-        /// <summary>
         /// Init method, which initializes the ServiceUrl and PortalUrl based on the buddyCode argument
         /// </summary>
         /// <param name="buddyCode">Buddy code (region), 1 when not given</param>
