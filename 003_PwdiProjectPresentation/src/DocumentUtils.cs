@@ -11,9 +11,9 @@ namespace PwdiProjectPresentation
     {
         /// <summary>
         /// Returns the local path to write the document to, or null when the user cancelled. When
-        /// logged in to the document system the document is created there, left checked out, and its id
-        /// is returned in <paramref name="attachmentOdmaId"/> (the caller deletes or frees it);
-        /// otherwise the user picks a local file and the id is null.
+        /// logged in to the document system, the document is created there, left checked out, and
+        /// its id is returned in <paramref name="attachmentOdmaId"/> (the caller deletes or frees
+        /// it); otherwise the user picks a local file and the id is null.
         /// </summary>
         public static string SelectDocumentDestination(string defaultName, string extension, string description, out string attachmentOdmaId)
         {
