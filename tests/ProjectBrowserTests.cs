@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using DmsApi;
 using DmsApi.Storage;
 using PwdiProject;
@@ -14,6 +12,7 @@ using PwdiProjectPresentation.ProjectStorage;
 using PwdiProjectPresentationDms;
 using PwdiProjectPresentationDocument;
 using Xunit;
+using static Tests.DocumentSystemTestData;
 
 namespace Tests
 {
@@ -25,60 +24,15 @@ namespace Tests
     {
         static ProjectBrowserTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_ROOT")))
-                Environment.SetEnvironmentVariable("DMSAPI_ROOT", Path.Combine(Path.GetTempPath(), "dmsapi-tests"));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_USER")))
-                Environment.SetEnvironmentVariable("DMSAPI_USER", "alice");
-        }
-
-        static string Id(string ds, string obj)
-        {
-            return @"::ODMA\DMSAPI\" + ds + @"\" + obj;
+            SetUpEnvironment();
         }
 
         // Folders: F1 Projects, F2 Templates, F3 Standards (with one document); logged in.
-        static string NewDatasource(string name = null)
+        static string NewDatasource()
         {
-            var ds = name ?? "ds" + Guid.NewGuid().ToString("N");
-            var dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("DMSAPI_ROOT"), ds)).FullName;
-            File.WriteAllText(Path.Combine(dir, "datasource.xml"),
-                "<Datasource><Folder Id='1' Name='Projects'/><Folder Id='2' Name='Templates'/><Folder Id='3' Name='Standards'/></Datasource>");
-            Assert.True(Dms.Provider.GetConnectionByFolder(Id(ds, "F1")).Login());
+            var ds = DocumentSystemTestData.NewDatasource("<Folder Id='1' Name='Projects'/><Folder Id='2' Name='Templates'/><Folder Id='3' Name='Standards'/>");
             CheckIn(Id(ds, "F3"), "title.dwg", "title");
             return ds;
-        }
-
-        static string CheckIn(string folderId, string fileName, string content)
-        {
-            var path = fileName;
-            var id = Dms.Provider.Document.Create(new Folder(folderId, Dms.Provider), fileName, ref path, "");
-            File.WriteAllText(path, content);
-            Assert.True(Dms.Provider.Document.UnLock(id, true));
-            return id;
-        }
-
-        static string CheckInProject(string folderId, string fileName, Action<Project> fill)
-        {
-            var temp = Path.GetTempFileName();
-            var project = new Project(temp) { Name = Path.GetFileNameWithoutExtension(fileName) };
-            fill(project);
-            Assert.True(project.Save());
-            return CheckIn(folderId, fileName, File.ReadAllText(temp));
-        }
-
-        // As CreateProjectVm.BrowseTemplateProjectCmdExecute and ProjectDocumentManager.OpenProject
-        // read a project document.
-        static ProjectDocument Open(string odmaid)
-        {
-            var doc = DmsDocument.FromOdmaid(Dms.Provider, odmaid);
-            doc.UpdateLocalCopy(UpdateDocumentFlags.Force);
-            return (ProjectDocument)Activator.CreateInstance(typeof(ProjectDocument), BindingFlags.NonPublic | BindingFlags.Instance,
-                null, new object[] { new PwProjectDocument(doc) }, null);
-        }
-
-        static RepositoryObjectRef DmsRef(string folderId)
-        {
-            return new RepositoryObjectRef { Repository = new Repository { RepositoryType = RepositoryType.DMS }, RepositoryId = folderId };
         }
 
         [Fact]
@@ -112,13 +66,13 @@ namespace Tests
             var templateId = CheckInProject(Id(ds, "F2"), "Template.PwdiProj", p =>
             {
                 p.Add(new ProjectFolder { Name = "Wip", FolderRole = FolderRole.Working });
-                p.Add(new ProjectFolder { Name = "Std", FolderRole = FolderRole.Standards, PopulateWithBoundContent = true, MappedRepositoryFolder = DmsRef(Id(ds, "F3")) });
+                p.Add(new ProjectFolder { Name = "Std", FolderRole = FolderRole.Standards, PopulateWithBoundContent = true, MappedRepositoryFolder = Ref(Id(ds, "F3")) });
             });
             var vm = new CreateProjectVm { ProjectFolder = new Folder(Id(ds, "F1"), Dms.Provider), ProjectName = "Bridge", CreateDefaultLocations = true };
             var changed = new List<string>();
             vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
-            vm.Template = Open(templateId);
+            vm.Template = Open(templateId, asTemplate: true);
 
             Assert.True(vm.CanCreateProject && vm.HaveStandardsFolder && vm.CanCopyHaveStandardsFolder);
             Assert.False(vm.BrowsePwFolderCmd.CanExecute(null));
@@ -137,9 +91,9 @@ namespace Tests
             Assert.True(Dms.Provider.Document.SaveLocally(id) && Dms.Provider.Document.UpdateServerCopy(id) && Dms.Provider.Document.UnLock(id, true));
 
             Dms.Provider.Document.Purge(id);
-            var created = Open(id);
+            var created = Open(id, asTemplate: true);
             Assert.Equal("Bridge", created.Name);
-            Assert.Equal(new[] { "Wip", "Std" }, created.Project.Folders.Select(f => f.Name));
+            Assert.Equal(new[] { "Wip", "Std" }, Names(created.Project.Folders));
             Assert.Equal(Id(ds, "F3"), created.Project.Folders.Last().MappedRepositoryFolder.RepositoryId);
         }
 
@@ -173,7 +127,7 @@ namespace Tests
             var docMapping = new Mapping { Name = "doc", Type = MappingType.DocMapping };
             project.Mappings.Add(docMapping);
             project.Mappings.Add(new Mapping { Name = "proj", Type = MappingType.ProjMapping });
-            var folder = new ProjectFolder { Name = "Std", FolderRole = FolderRole.Working, MappedRepositoryFolder = DmsRef(Id(ds, "F3")) };
+            var folder = new ProjectFolder { Name = "Std", FolderRole = FolderRole.Working, MappedRepositoryFolder = Ref(Id(ds, "F3")) };
             project.Add(folder);
             var vm = new FolderEditorViewModel { Project = project, Folder = folder, NamingRule = "$A$_$B" };
 
@@ -186,7 +140,7 @@ namespace Tests
 
             vm.BindFolderContent = true;
             vm.ApplyChangesToObject();
-            Assert.Equal(new[] { "title.dwg" }, folder.Items.Select(i => i.Name));
+            Assert.Equal(new[] { "title.dwg" }, Names(folder.Items));
             Assert.False(vm.CanRemap);
         }
     }

@@ -3,83 +3,43 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Xml.Linq;
-using DmsApi;
-using DmsApi.Storage;
 using PwdiProject;
 using PwdiProjectPresentation;
-using PwdiProjectPresentation.ProjectStorage;
 using PwdiProjectPresentation.Utils;
 using PwdiProjectPresentationDms;
 using PwdiProjectPresentationDocument;
 using Xunit;
+using static Tests.DocumentSystemTestData;
 
 namespace Tests
 {
-    // Projects kept in the document-system replacement (stubs/DmsApi). Each test has a datasource of
-    // its own under DMSAPI_ROOT. Paths that write a message (Ump.Provider), the cloud share, and the
-    // mapped local copies (the Windows link API, even in copy mode) cannot run under Mono.
+    // Projects kept in the document-system replacement (stubs/DmsApi). Paths that write a message
+    // (Ump.Provider), the cloud share, and the mapped local copies (the Windows link API, even in
+    // copy mode) cannot run under Mono.
     public class ProjectDocumentTests
     {
         static ProjectDocumentTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_ROOT")))
-                Environment.SetEnvironmentVariable("DMSAPI_ROOT", Path.Combine(Path.GetTempPath(), "dmsapi-tests"));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_USER")))
-                Environment.SetEnvironmentVariable("DMSAPI_USER", "alice");
-        }
-
-        static string Id(string ds, string obj)
-        {
-            return @"::ODMA\DMSAPI\" + ds + @"\" + obj;
+            SetUpEnvironment();
         }
 
         // Folders: F1 Projects, F2 Models, F3 Models\Sub; logged in.
         static string NewDatasource()
         {
-            var ds = "ds" + Guid.NewGuid().ToString("N");
-            var dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("DMSAPI_ROOT"), ds)).FullName;
-            File.WriteAllText(Path.Combine(dir, "datasource.xml"),
-                "<Datasource><Folder Id='1' Name='Projects'/><Folder Id='2' Name='Models'/><Folder Id='3' Parent='2' Name='Sub'/></Datasource>");
-            Assert.True(Dms.Provider.GetConnectionByFolder(Id(ds, "F1")).Login());
-            return ds;
+            return DocumentSystemTestData.NewDatasource("<Folder Id='1' Name='Projects'/><Folder Id='2' Name='Models'/><Folder Id='3' Parent='2' Name='Sub'/>");
         }
 
-        static string CheckIn(string folderId, string fileName, string content)
-        {
-            var path = fileName;
-            var id = Dms.Provider.Document.Create(new Folder(folderId, Dms.Provider), fileName, ref path, "");
-            File.WriteAllText(path, content);
-            Assert.True(Dms.Provider.Document.UnLock(id, true));
-            return id;
-        }
-
-        // A project "Bridge" with a Wip folder, checked into Projects.
+        // A project "Bridge" with a Wip folder, checked into Projects, with no local copy left.
         static string CheckInProject(string ds, Action<Project> fill = null)
         {
-            var temp = Path.GetTempFileName();
-            var project = new Project(temp) { Name = "Bridge" };
-            project.Add(new ProjectFolder { Name = "Wip", FolderRole = FolderRole.Working });
-            fill?.Invoke(project);
-            Assert.True(project.Save());
-            var id = CheckIn(Id(ds, "F1"), "Bridge.PwdiProj", File.ReadAllText(temp));
+            var id = DocumentSystemTestData.CheckInProject(Id(ds, "F1"), "Bridge.PwdiProj", p =>
+            {
+                p.Add(new ProjectFolder { Name = "Wip", FolderRole = FolderRole.Working });
+                fill?.Invoke(p);
+            });
             Dms.Provider.Document.Purge(id);
             return id;
-        }
-
-        // As ProjectDocumentManager.OpenProject opens a document-system project (OpenProject itself
-        // names message-box types, so it cannot run under Mono; SelectProject and Close can).
-        static ProjectDocument Open(string odmaid)
-        {
-            var document = new PwProjectDocument(DmsDocument.FromOdmaid(Dms.Provider, odmaid));
-            Assert.Equal(HttpStatusCode.OK, document.UpdateLocalCopy());
-            return (ProjectDocument)Activator.CreateInstance(typeof(ProjectDocument), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { document }, null);
-        }
-
-        static IEnumerable<string> Names(IEnumerable<NamedObject> objects)
-        {
-            return objects.Select(o => o.Name);
         }
 
         [Fact]
@@ -181,12 +141,10 @@ namespace Tests
             var local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(local, "a.txt"), "a");
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(local, "b")).FullName, "c.txt"), "c");
-            Func<RepositoryType, string, RepositoryObjectRef> mapped = (type, at) =>
-                new RepositoryObjectRef { Repository = new Repository { RepositoryType = type }, RepositoryId = at, RepositoryPath = at };
             var id = CheckInProject(ds, p =>
             {
-                p.Add(new ProjectFolder { Name = "Models", PopulateWithBoundContent = true, MappedRepositoryFolder = mapped(RepositoryType.DMS, Id(ds, "F2")) });
-                p.Add(new ProjectFolder { Name = "Local", PopulateWithBoundContent = true, MappedRepositoryFolder = mapped(RepositoryType.Local, local) });
+                p.Add(new ProjectFolder { Name = "Models", PopulateWithBoundContent = true, MappedRepositoryFolder = Ref(Id(ds, "F2")) });
+                p.Add(new ProjectFolder { Name = "Local", PopulateWithBoundContent = true, MappedRepositoryFolder = Ref(local, RepositoryType.Local) });
             });
             Action<ProjectDocument> synchronise = pd =>
             {

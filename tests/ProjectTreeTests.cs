@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Reflection;
-using DmsApi;
-using DmsApi.Storage;
 using PwdiProject;
 using PwdiProjectPresentation;
-using PwdiProjectPresentation.ProjectStorage;
 using PwdiProjectPresentation.Utils;
-using PwdiProjectPresentationDms;
 using PwdiProjectPresentationDocument;
 using Xunit;
+using static Tests.DocumentSystemTestData;
 
 namespace Tests
 {
@@ -24,40 +18,13 @@ namespace Tests
     {
         static ProjectTreeTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_ROOT")))
-                Environment.SetEnvironmentVariable("DMSAPI_ROOT", Path.Combine(Path.GetTempPath(), "dmsapi-tests"));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DMSAPI_USER")))
-                Environment.SetEnvironmentVariable("DMSAPI_USER", "alice");
+            SetUpEnvironment();
         }
 
-        static RepositoryObjectRef Doc(string id)
-        {
-            return new RepositoryObjectRef { Repository = new Repository { RepositoryType = RepositoryType.DMS }, RepositoryId = id, RepositoryPath = id };
-        }
-
-        // A project checked into a new datasource of the document-system replacement.
+        // A project "Bridge" checked into a new datasource of the document-system replacement.
         static string CheckInProject(Action<Project> fill)
         {
-            var ds = "ds" + Guid.NewGuid().ToString("N");
-            var dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("DMSAPI_ROOT"), ds)).FullName;
-            File.WriteAllText(Path.Combine(dir, "datasource.xml"), "<Datasource><Folder Id='1' Name='Projects'/></Datasource>");
-            var folderId = @"::ODMA\DMSAPI\" + ds + @"\F1";
-            Assert.True(Dms.Provider.GetConnectionByFolder(folderId).Login());
-            var project = new Project(Path.GetTempFileName()) { Name = "Bridge" };
-            fill(project);
-            Assert.True(project.Save());
-            var path = "Bridge.PwdiProj";
-            var id = Dms.Provider.Document.Create(new Folder(folderId, Dms.Provider), "Bridge", ref path, "");
-            File.Copy(project.ProjectPath, path, true);
-            Assert.True(Dms.Provider.Document.UnLock(id, true));
-            return id;
-        }
-
-        static ProjectDocument Open(string odmaid)
-        {
-            var document = new PwProjectDocument(DmsDocument.FromOdmaid(Dms.Provider, odmaid));
-            Assert.Equal(HttpStatusCode.OK, document.UpdateLocalCopy());
-            return (ProjectDocument)Activator.CreateInstance(typeof(ProjectDocument), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { document }, null);
+            return DocumentSystemTestData.CheckInProject(Id(NewDatasource("<Folder Id='1' Name='Projects'/>"), "F1"), "Bridge.PwdiProj", fill);
         }
 
         // What BaseTreeNodeWithCommandsVm.Project_ProjectReloaded does for a node's object.
@@ -73,11 +40,6 @@ namespace Tests
             return () => current;
         }
 
-        static IEnumerable<string> Names(IEnumerable<NamedObject> objects)
-        {
-            return objects.Select(o => o.Name);
-        }
-
         [Fact]
         public void FolderNodeCreatesASubfolderAndAnItemThatAreCheckedIn()
         {
@@ -90,7 +52,7 @@ namespace Tests
                 Assert.True(locker.Locked);
                 // FolderNodeViewModel.CreateFolderCmdExecute and CreateItemCmdExecute after the editor's OK
                 wip().Add(new ProjectFolder { Name = "Sketches", Project = pd.Project });
-                var item = new ProjectItem { Name = "plan.dwg", ParentFolder = wip(), Document = Doc("doc-1") };
+                var item = new ProjectItem { Name = "plan.dwg", ParentFolder = wip(), Document = Ref("doc-1") };
                 wip().Add(item);
                 pd.Project.Add(item);
                 locker.NeedUpdate = true;
@@ -114,10 +76,10 @@ namespace Tests
                 var output = new ProjectFolder { Name = "Out", FolderRole = FolderRole.OutputFolder };
                 p.Add(wip);
                 p.Add(output);
-                input = new ProjectItem { Name = "a.dwg", Document = Doc("doc-a") };
-                master = new ProjectItem { Name = "sheet.pdf", Document = Doc("doc-s") };
+                input = new ProjectItem { Name = "a.dwg", Document = Ref("doc-a") };
+                master = new ProjectItem { Name = "sheet.pdf", Document = Ref("doc-s") };
                 master.Attachments.Add(new Attachment { Name = "a", ProjectItem = input, MasterObject = master });
-                foreach (var i in new[] { input, new ProjectItem { Name = "b.dwg", Document = Doc("doc-b") } })
+                foreach (var i in new[] { input, new ProjectItem { Name = "b.dwg", Document = Ref("doc-b") } })
                 {
                     wip.Add(i);
                     p.Add(i);
@@ -158,7 +120,7 @@ namespace Tests
                 var n = 0;
                 foreach (var f in new[] { wip, doomed, inner })
                 {
-                    var i = new ProjectItem { Name = "item" + n, Document = Doc("doc" + n++) };
+                    var i = new ProjectItem { Name = "item" + n, Document = Ref("doc" + n++) };
                     f.Add(i);
                     p.Add(i);
                 }
