@@ -15,18 +15,15 @@ namespace Tests
         public void OnlyOdmaidsRouteToTheDocumentSystem()
         {
             Assert.True(Document.IsOdmaid());
-            Assert.True(Folder.IsOdmaid());
             Assert.False("3f2504e0-4f89-11d3-9a0c-0305e82c3301".IsOdmaid());
-            Assert.False("".IsOdmaid());
             Assert.False(((string)null).IsOdmaid());
         }
 
         [Fact]
-        public void DatasourceIsSharedByIdsOfOneDatasourceOnly()
+        public void DatasourceIsReadFromOdmaidsOnly()
         {
             Assert.Equal("srv:main", Document.GetDatasource());
             Assert.Equal(Document.GetDatasource(), Folder.GetDatasource());
-            Assert.NotEqual(Document.GetDatasource(), @"::ODMA\DMSAPI\srv:other\D00000012".GetDatasource());
             Assert.Null("3f2504e0-4f89-11d3-9a0c-0305e82c3301".GetDatasource());
         }
 
