@@ -153,18 +153,6 @@ namespace PwdiProjectPresentation
         public bool IsSeparator { get; private set; }
 
         /// <summary>
-        /// Gets an indication whether this represent a command item as 
-        /// opposed to a separator
-        /// </summary>
-        public bool IsCommandItem
-        {
-            get
-            {
-                return !this.IsSeparator;
-            }
-        }
-
-        /// <summary>
         /// A singleton instance of <c>ContextMenuItems</c> which 
         /// represents a separator in the menu
         /// </summary>

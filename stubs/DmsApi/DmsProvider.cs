@@ -201,7 +201,7 @@ namespace DmsApi
                 return DmsApi.Datasource.Load(Datasource).Xml.Elements("Workflow").Select(w => new DmsInterfaces.Workflow
                 {
                     Name = (string)w.Attribute("Name"),
-                    States = w.Elements("State").Select(s => new DmsInterfaces.WorkflowState { Id = (int)s.Attribute("Id"), Name = (string)s.Attribute("Name") }).ToList()
+                    States = w.Elements("State").Select(s => new DmsInterfaces.WorkflowState { Id = (int)s.Attribute("Id") }).ToList()
                 }).ToList();
             }
         }

@@ -125,6 +125,5 @@ namespace DmsInterfaces
     public class WorkflowState
     {
         public int Id { get; internal set; }
-        internal string Name { get; set; }
     }
 }
