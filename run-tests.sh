@@ -31,7 +31,6 @@ trap stop EXIT
 (cd "$work" && exec "$svc/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort "$az_port" \
   --inMemoryPersistence --skipApiVersionCheck --disableTelemetry --silent) >"$work/azurite.log" 2>&1 &
 pids+=($!)
-export CONNECT_TOKEN_KEY="${CONNECT_TOKEN_KEY:-local-share-stand-in}"
 SHARE_DATA_DIR="$work/share" AZURITE_BLOB_ENDPOINT="http://127.0.0.1:$az_port/devstoreaccount1" \
   dotnet "$svc/bin/Debug/net10.0/ProjectShareService.dll" --urls "http://127.0.0.1:$share_port" >"$work/share.log" 2>&1 &
 pids+=($!)

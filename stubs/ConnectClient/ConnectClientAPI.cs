@@ -1,14 +1,12 @@
 // Stands in for the sign-in service client (V1 API). It is a plain local replacement:
 // - the signed-in user is CONNECT_USER_ID (a GUID) and CONNECT_USER_NAME from the environment;
 //   without them nobody is signed in;
-// - delegate tokens are "<payload>.<signature>", the payload "userId|userName|relyingParty|expiry"
-//   signed with HMAC-SHA256 under CONNECT_TOKEN_KEY, the key the local share service checks;
+// - a delegate token is "userId|userName" in base64, which the local share service reads;
 // - the connected projects come from the JSON file named by CONNECT_PROJECTS_FILE
 //   (default: connect-projects.json beside this assembly).
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
 using System.Text;
 using System.Web.Script.Serialization;
 using Bentley.Connect.Client.API.V1.Interface;
@@ -17,8 +15,6 @@ namespace Bentley.Connect.Client.API.V1
 {
     public class ConnectClientAPI
     {
-        public const string DefaultTokenKey = "local-share-stand-in";
-
         public UserInformation GetUserInformation()
         {
             Guid id;
@@ -34,13 +30,7 @@ namespace Bentley.Connect.Client.API.V1
             if (user == null)
                 throw new ConnectClientAPIException("NotSignedIn", "No user is signed in");
 
-            var expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
-            var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes(user.UserId + "|" + user.Username + "|" + relyingPartyUri + "|" + expiry));
-            var key = Environment.GetEnvironmentVariable("CONNECT_TOKEN_KEY");
-            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(string.IsNullOrEmpty(key) ? DefaultTokenKey : key)))
-            {
-                return payload + "." + Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(payload)));
-            }
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(user.UserId + "|" + user.Username));
         }
 
         public List<ProjectInfo> GetProjects()

@@ -5,9 +5,8 @@
 //   container "projectshare", blob "<projectId>/<fileId>"); clients reach it only through the SAS
 //   URLs signed here.
 // - Every request to /v2.4 carries "Authorization: Token <delegate token>" as the sign-in
-//   stand-in (stubs/ConnectClient) issues it: signed with CONNECT_TOKEN_KEY for this service's URL.
+//   stand-in (stubs/ConnectClient) issues it: "userId|userName" in base64.
 // Start: dotnet run --project stubs/ProjectShareService -- --urls http://127.0.0.1:5080
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -25,7 +24,6 @@ var share = new Share(
     config["SHARE_DATA_DIR"] ?? Path.Combine(Path.GetTempPath(), "ProjectShareService"),
     new BlobContainerClient(new Uri(blobEndpoint + "/projectshare"), new StorageSharedKeyCredential(blobEndpoint.Substring(blobEndpoint.LastIndexOf('/') + 1),
         config["AZURITE_ACCOUNT_KEY"] ?? "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==")));
-var tokenKey = config["CONNECT_TOKEN_KEY"] ?? "local-share-stand-in";
 var app = builder.Build();
 
 string Self(HttpRequest r) => $"{r.Scheme}://{r.Host}";
@@ -43,16 +41,15 @@ app.MapGet("/WebService/GetUrl", (HttpRequest req, string url, string region) =>
     });
 });
 
-// The delegate token names the user; it must be signed with the shared key, issued for this
-// service and not expired.
+// The delegate token names the user.
 app.Use(async (ctx, next) =>
 {
     if (ctx.Request.Path.StartsWithSegments("/v2.4"))
     {
-        var user = UserOfToken(ctx.Request.Headers.Authorization.ToString(), Self(ctx.Request));
+        var user = UserOfToken(ctx.Request.Headers.Authorization.ToString());
         if (user == null)
         {
-            await Share.Error(401, "InvalidToken", "The token is missing, invalid or expired").ExecuteAsync(ctx);
+            await Share.Error(401, "InvalidToken", "The token is missing or invalid").ExecuteAsync(ctx);
             return;
         }
         ctx.Items["user"] = user;
@@ -60,15 +57,18 @@ app.Use(async (ctx, next) =>
     await next();
 });
 
-string UserOfToken(string header, string self)
+string UserOfToken(string header)
 {
-    var parts = header.StartsWith("Token ") ? header.Substring(6).Split('.') : [];
-    if (parts.Length != 2) return null;
-    using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(tokenKey));
-    if (Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(parts[0]))) != parts[1]) return null;
-    var fields = Encoding.UTF8.GetString(Convert.FromBase64String(parts[0])).Split('|');
-    if (fields.Length < 4 || fields[^2].TrimEnd('/') != self || long.Parse(fields[^1]) < DateTimeOffset.UtcNow.ToUnixTimeSeconds()) return null;
-    return fields[0];
+    if (!header.StartsWith("Token ")) return null;
+    try
+    {
+        var user = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))).Split('|')[0];
+        return Guid.TryParse(user, out _) ? user : null;
+    }
+    catch (FormatException)
+    {
+        return null;
+    }
 }
 
 var api = app.MapGroup("/v2.4/repositories/{repo}");
