@@ -1,6 +1,6 @@
 // Replacement of the document management system's client API, written from this program's calls.
 // This file: the state on disk behind it. The root folder is named by the environment variable
-// DMSAPI_ROOT or the appSettings key "DmsApiRoot" (default: %LOCALAPPDATA%\DmsApi). Each datasource
+// DMSAPI_ROOT (default: %LOCALAPPDATA%\DmsApi). Each datasource
 // is a folder under the root holding
 //   datasource.xml             folders, documents (lock owner, versions, attributes, workflow state),
 //                              environments and workflows
@@ -9,7 +9,6 @@
 //   work\dmsNNNNN\verNNNNN\<file>  local copies of older versions
 // Ids are "::ODMA\DMSAPI\<datasource>\F<number>" for folders and "...\D<number>" for documents.
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -36,15 +35,15 @@ namespace DmsApi
         {
             get
             {
-                return Setting("DMSAPI_ROOT", "DmsApiRoot") ?? Path.Combine(
+                return Setting("DMSAPI_ROOT") ?? Path.Combine(
                     System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "DmsApi");
             }
         }
 
-        public static string Setting(string variable, string appSetting)
+        public static string Setting(string variable)
         {
             var value = System.Environment.GetEnvironmentVariable(variable);
-            return string.IsNullOrEmpty(value) ? ConfigurationManager.AppSettings[appSetting] : value;
+            return string.IsNullOrEmpty(value) ? null : value;
         }
 
         // Every datasource under the root; an empty root gets one datasource with one folder.

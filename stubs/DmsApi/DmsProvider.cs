@@ -167,7 +167,7 @@ namespace DmsApi
         {
             if (!IsLoggedIn)
             {
-                var user = DmsApi.Datasource.Setting("DMSAPI_USER", "DmsApiUser") ?? Dialogs.Forms.AskText(Datasource, "User name:", System.Environment.UserName);
+                var user = DmsApi.Datasource.Setting("DMSAPI_USER") ?? Dialogs.Forms.AskText(Datasource, "User name:", System.Environment.UserName);
                 if (string.IsNullOrEmpty(user))
                 {
                     return false;

@@ -11,7 +11,7 @@ namespace DmsApi.Interfaces
     public interface IConnection
     {
         bool IsLoggedIn { get; }
-        // Logs in when needed (the user comes from DMSAPI_USER / "DmsApiUser" or a login dialog) and makes this the active connection.
+        // Logs in when needed (the user comes from DMSAPI_USER or a login dialog) and makes this the active connection.
         bool Login();
         string Datasource { get; }
         string User { get; }

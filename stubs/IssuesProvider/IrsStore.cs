@@ -1,7 +1,6 @@
 // Stands in for the issue service itself: where the replacement keeps its data and how it reads
-// its settings. Every setting is an environment variable first, then an appSettings key.
+// its settings. Every setting is an environment variable.
 using System;
-using System.Configuration;
 using System.IO;
 using System.Web.Script.Serialization;
 
@@ -12,23 +11,21 @@ namespace IssuesProvider
         internal static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
 
         /// <summary>
-        /// The folder that holds one folder per project (ISSUES_PROVIDER_ROOT or IssuesProviderRoot),
+        /// The folder that holds one folder per project (ISSUES_PROVIDER_ROOT),
         /// by default IssuesProvider under the local application data folder.
         /// </summary>
         internal static string Root
         {
             get
             {
-                return Setting("ISSUES_PROVIDER_ROOT", "IssuesProviderRoot")
+                return Setting("ISSUES_PROVIDER_ROOT")
                     ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IssuesProvider");
             }
         }
 
-        internal static string Setting(string variable, string appSetting)
+        internal static string Setting(string variable)
         {
             var value = Environment.GetEnvironmentVariable(variable);
-            if (string.IsNullOrEmpty(value))
-                value = ConfigurationManager.AppSettings[appSetting];
             return string.IsNullOrEmpty(value) ? null : value;
         }
 

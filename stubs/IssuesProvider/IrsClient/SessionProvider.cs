@@ -1,5 +1,5 @@
 // Stands in for the issue-service client's session: a plain sign-in with a fixed user named by a
-// setting (ISSUES_PROVIDER_USER or IssuesProviderUser, by default the system user name). The user
+// setting (ISSUES_PROVIDER_USER, by default the system user name). The user
 // is named by the e-mail address under which the projects list their members.
 using System;
 
@@ -7,7 +7,7 @@ namespace IssuesProvider.IrsClient
 {
     public static class SessionProvider
     {
-        private static string _user = IrsStore.Setting("ISSUES_PROVIDER_USER", "IssuesProviderUser") ?? Environment.UserName;
+        private static string _user = IrsStore.Setting("ISSUES_PROVIDER_USER") ?? Environment.UserName;
 
         /// <summary>
         /// Raised when the user signs in or out.
