@@ -22,11 +22,11 @@ namespace PwdiProjectPresentation.Browsers
         }
 
         /// <summary>
-        /// The chosen share folder (a ProjectShare.Folder), or null.
+        /// The chosen share folder or file (a ProjectShare.Folder or File), or null.
         /// </summary>
         public object SelectedItem
         {
-            get { return (foldersTree.SelectedItem as ProjectShareFolderNodeVM)?.Folder; }
+            get { return (foldersTree.SelectedItem as ProjectShareFolderNodeVM)?.Object; }
         }
 
         private void Ok_Click(object sender, RoutedEventArgs e)

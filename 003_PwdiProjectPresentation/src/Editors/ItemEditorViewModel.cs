@@ -104,7 +104,7 @@ namespace PwdiProjectPresentation.Editors
             {
                 var browser = new ProjectShareBrowser
                 {
-                    ProjectShareVM = new ProjectShareVM(ProjectDocument) { Title = LocalizedStrings.ItemEditorViewModel_BrowseConnectCmdExecute_Select_Project_Share_Document }
+                    ProjectShareVM = new ProjectShareVM(ProjectDocument, true) { Title = LocalizedStrings.ItemEditorViewModel_BrowseConnectCmdExecute_Select_Project_Share_Document }
                 };
                 if (browser.ShowDialog() != true)
                     return;
