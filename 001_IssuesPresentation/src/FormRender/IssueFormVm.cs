@@ -219,6 +219,7 @@ namespace IssuesPresentation.FormRender
       SaveCmd.RaiseCanExecuteChanged();
       RevertCmd.RaiseCanExecuteChanged();
       AddCommentCmd.RaiseCanExecuteChanged();
+      AddAttachmentCmd.RaiseCanExecuteChanged();
       CaptureAttachmentCmd.RaiseCanExecuteChanged();
       ReloadAttachmentsCmd.RaiseCanExecuteChanged();
       OnPropertyChanged (PropertySupport.ExtractPropertyName (()=>CanEditComments));
