@@ -12,6 +12,10 @@ using PwdiProjectPresentationDms;
 using PwdiProjectPresentationDocument;
 using Xunit;
 
+// The test classes share the program's static state (Dms.Provider and its active connection,
+// Settings.Default, the share client's URLs), so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     // Set-up shared by the tests over the document-system replacement (stubs/DmsApi): each test has a
