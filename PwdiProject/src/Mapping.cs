@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 namespace PwdiProject
 {
@@ -18,19 +17,7 @@ namespace PwdiProject
         /// </summary>
         public bool ToDetachedXml(string path)
         {
-            try
-            {
-                ProjectFile.Write(this).Save(path);
-                return true;
-            }
-            catch (IOException)
-            {
-                return false;
-            }
-            catch (UnauthorizedAccessException)
-            {
-                return false;
-            }
+            return ProjectFile.Save(ProjectFile.Write(this), path);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -141,19 +140,7 @@ namespace PwdiProject
         /// </summary>
         public bool SaveAs(string path)
         {
-            try
-            {
-                ProjectFile.Write(this).Save(path);
-                return true;
-            }
-            catch (IOException)
-            {
-                return false;
-            }
-            catch (UnauthorizedAccessException)
-            {
-                return false;
-            }
+            return ProjectFile.Save(ProjectFile.Write(this), path);
         }
     }
 }

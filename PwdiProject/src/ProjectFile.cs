@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -14,6 +15,26 @@ namespace PwdiProject
     {
         internal const string RootName = "Project";
         private const string FormatVersion = "1";
+
+        /// <summary>
+        /// Writes an element to a file; false when the file could not be written.
+        /// </summary>
+        internal static bool Save(XElement element, string path)
+        {
+            try
+            {
+                element.Save(path);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
 
         internal static XElement Write(Project p)
         {
