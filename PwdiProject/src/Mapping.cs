@@ -1,5 +1,3 @@
-using System;
-
 namespace PwdiProject
 {
     public class Mapping : NamedObject
