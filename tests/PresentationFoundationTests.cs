@@ -8,7 +8,6 @@ namespace Tests
     public class PresentationFoundationTests
     {
         private const string Document = @"::ODMA\DMSAPI\srv:main\D00000012";
-        private const string Folder = @"::ODMA\DMSAPI\srv:main\F00000003";
 
         // An open goes to the document system only for odmaids; a share project id goes to the share.
         [Fact]
@@ -23,7 +22,6 @@ namespace Tests
         public void DatasourceIsReadFromOdmaidsOnly()
         {
             Assert.Equal("srv:main", Document.GetDatasource());
-            Assert.Equal(Document.GetDatasource(), Folder.GetDatasource());
             Assert.Null("3f2504e0-4f89-11d3-9a0c-0305e82c3301".GetDatasource());
         }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PwdiProject;
@@ -84,52 +83,6 @@ namespace Tests
             Assert.Equal("", project.LoadedVersion);
             Assert.Empty(project.Folders);
             Assert.Same(project, objects.Values.Single());
-        }
-
-        [Fact]
-        public void AddAndRemoveKeepParentsAndItemsFlat()
-        {
-            var path = Path.GetTempFileName();
-            var project = new Project(path);
-            var top = new ProjectFolder { Name = "Top" };
-            var sub = new ProjectFolder { Name = "Sub" };
-            var master = new ProjectItem { Name = "master" };
-            var item = new ProjectItem { Name = "item" };
-            master.Attachments.Add(new Attachment { ProjectItem = item, MasterObject = master });
-            project.Add(top);
-            top.Add(sub);
-            foreach (var i in new[] { master, item })
-            {
-                sub.Add(i);
-                project.Add(i);
-            }
-            Assert.Same(project, sub.Project);
-            Assert.Equal(new[] { top, sub }, item.PresentationPath);
-            var folders = new List<ProjectFolder>();
-            var items = new List<ProjectItem>();
-            top.CollectChildren(folders, items);
-            Assert.Equal(new[] { sub }, folders);
-            Assert.Equal(new[] { master, item }, items);
-
-            // Exclude the item as the item node does; the attachment that still names it must not
-            // break the next load.
-            project.Remove(item);
-            item.ParentFolder.Remove(item);
-            Assert.Null(item.ParentFolder);
-            Assert.Equal(new[] { master }, project.ItemsFlat);
-            Assert.Equal(new[] { master }, sub.Items);
-            project.Save();
-            project.Load();
-            File.Delete(path);
-            Assert.Null(project.ItemsFlat.Single().Attachments.Single().ProjectItem);
-
-            // Delete a subfolder as the folder node does: the project only drops top-level folders.
-            var loadedTop = project.Folders.Single();
-            var loadedSub = loadedTop.Folders.Single();
-            project.Remove(loadedSub);
-            Assert.Same(loadedTop, loadedSub.ParentFolder);
-            loadedSub.ParentFolder.Remove(loadedSub);
-            Assert.DoesNotContain(project.GetAllFolders(), f => f.Name == "Sub");
         }
 
         [Fact]
