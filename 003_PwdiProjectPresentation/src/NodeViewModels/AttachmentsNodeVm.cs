@@ -118,7 +118,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public virtual Boolean ReloadAllAttachmentsCmdCanExecute(object parameter)
         {
-            return AttachmentSource != null;
+            return (AttachmentSource != null && !(AttachmentSource is ProjectItem));
         }
 
         public void AttachCmdExecute(object parameter)
