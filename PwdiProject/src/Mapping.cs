@@ -1,3 +1,5 @@
+using System.Xml.Linq;
+
 namespace PwdiProject
 {
     public class Mapping : NamedObject
@@ -16,6 +18,15 @@ namespace PwdiProject
         public bool ToDetachedXml(string path)
         {
             return ProjectFile.Save(ProjectFile.Write(this), path);
+        }
+
+        /// <summary>
+        /// Reads a mapping that ToDetachedXml wrote; null when the file holds no mapping.
+        /// </summary>
+        public static Mapping FromDetachedXml(string path)
+        {
+            var e = XDocument.Load(path).Root;
+            return e.Name == "Mapping" ? ProjectFile.ReadMapping(e) : null;
         }
     }
 }

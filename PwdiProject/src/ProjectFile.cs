@@ -100,7 +100,7 @@ namespace PwdiProject
             p.UseCopyInsteadSymbolicLink = (bool)root.Attribute("UseCopyInsteadSymbolicLink");
             p.UpdateProjectOnOpen = (bool)root.Attribute("UpdateProjectOnOpen");
             foreach (var e in root.Elements("Mapping"))
-                p.Mappings.Add(Add(objects, new Mapping { Id = (Guid)e.Attribute("Id"), Name = (string)e.Attribute("Name"), Target = (string)e.Attribute("Target"), Type = Enum<MappingType>(e, "Type") }));
+                p.Mappings.Add(Add(objects, ReadMapping(e)));
             foreach (var e in root.Elements("ComponentType"))
                 p.ComponentTypes.Add(Add(objects, new ComponentType { Id = (Guid)e.Attribute("Id"), Name = (string)e.Attribute("Name") }));
             foreach (var e in root.Elements("Folder"))
@@ -109,6 +109,11 @@ namespace PwdiProject
             // that has left the project leaves the attachment without one.
             foreach (var e in root.Descendants("Attachment"))
                 ((Attachment)objects[(Guid)e.Attribute("Id")]).ProjectItem = Ref<ProjectItem>(objects, e, "ProjectItem");
+        }
+
+        internal static Mapping ReadMapping(XElement e)
+        {
+            return new Mapping { Id = (Guid)e.Attribute("Id"), Name = (string)e.Attribute("Name"), Target = (string)e.Attribute("Target"), Type = Enum<MappingType>(e, "Type") };
         }
 
         private static ProjectFolder ReadFolder(Project p, XElement e, Dictionary<Guid, NamedObject> objects)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using System.Xml.Linq;
 using PwdiProject;
 using PwdiProjectPresentation.Editors;
 using PwdiProjectPresentation.FeatureTracking;
@@ -195,16 +194,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             try
             {
-                var e = XDocument.Load(path).Root;
-                if (e.Name != "Mapping")
-                    return null;
-                return new Mapping
-                {
-                    Id = (Guid)e.Attribute("Id"),
-                    Name = (string)e.Attribute("Name"),
-                    Target = (string)e.Attribute("Target"),
-                    Type = (MappingType)Enum.Parse(typeof(MappingType), (string)e.Attribute("Type"))
-                };
+                return Mapping.FromDetachedXml(path);
             }
             catch (Exception)
             {
