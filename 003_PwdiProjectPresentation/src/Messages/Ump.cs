@@ -1,5 +1,7 @@
+using System;
 using System.Diagnostics;
 using System.Windows;
+using PwdiProjectPresentation.ProjectPresentation;
 
 namespace PwdiProjectPresentation.Messages
 {
@@ -15,27 +17,33 @@ namespace PwdiProjectPresentation.Messages
     /// Default provider: message boxes, the trace log, and the messages visible for the user in
     /// the notifications of the project browser.
     /// </summary>
-    public partial class UserMessageProvider : IUserMessageProvider
+    public class UserMessageProvider : IUserMessageProvider
     {
+        /// <summary>
+        /// The browser whose notifications show the messages visible for the user; each new
+        /// browser sets itself here.
+        /// </summary>
+        public static ProjectBrowserViewModel Browser { get; set; }
+
         public void WriteError(string message, bool visibleForUser = false)
         {
             Trace.TraceError(message);
             if (visibleForUser)
-                Notify("Error", message);
+                Notify(NotifyItemType.Error, message);
         }
 
         public void WriteWarning(string message, bool visibleForUser = false)
         {
             Trace.TraceWarning(message);
             if (visibleForUser)
-                Notify("Warning", message);
+                Notify(NotifyItemType.Warning, message);
         }
 
         public void WriteInfo(string message, bool visibleForUser = false)
         {
             Trace.TraceInformation(message);
             if (visibleForUser)
-                Notify("Info", message);
+                Notify(NotifyItemType.Info, message);
         }
 
         public MessageBoxResult MsgBox(string message, string caption, MessageBoxButton btn = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.Hand)
@@ -44,8 +52,12 @@ namespace PwdiProjectPresentation.Messages
         }
 
         /// <summary>
-        /// Hands a message to the browser's notifications; type names a NotifyItemType.
+        /// Hands a message to the browser's notifications.
         /// </summary>
-        partial void Notify(string type, string message);
+        private static void Notify(NotifyItemType type, string message)
+        {
+            if (Browser != null)
+                Browser.AddNotification(new NotifyItem { Type = type, Text = message, Time = DateTime.Now });
+        }
     }
 }
