@@ -141,24 +141,21 @@ namespace DmsApi
         // A value set on the folder or, when it has none, on the nearest parent that has one.
         public string Inherited(XElement folder, string attribute)
         {
+            return Lineage(folder).Select(f => (string)f.Attribute(attribute)).FirstOrDefault(v => v != null);
+        }
+
+        // The folder and its parents, nearest first.
+        public IEnumerable<XElement> Lineage(XElement folder)
+        {
             for (var f = folder; f != null; f = Folder((int?)f.Attribute("Parent")))
             {
-                if (f.Attribute(attribute) != null)
-                {
-                    return (string)f.Attribute(attribute);
-                }
+                yield return f;
             }
-            return null;
         }
 
         public string FolderMoniker(XElement folder)
         {
-            var names = new List<string>();
-            for (var f = folder; f != null; f = Folder((int?)f.Attribute("Parent")))
-            {
-                names.Insert(0, (string)f.Attribute("Name"));
-            }
-            return MonikerPrefix + Name + "\\" + string.Join("\\", names);
+            return MonikerPrefix + Name + "\\" + string.Join("\\", Lineage(folder).Reverse().Select(f => (string)f.Attribute("Name")));
         }
 
         public string WorkDir(XElement folder)

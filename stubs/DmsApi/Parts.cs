@@ -357,12 +357,9 @@ namespace DmsApi
             {
                 return "";
             }
-            for (var f = target; f != null; f = ds.Folder((int?)f.Attribute("Parent")))
+            if (ds.Lineage(target).Any(f => (int)f.Attribute("Id") == (int)source.Attribute("Id")))
             {
-                if ((int)f.Attribute("Id") == (int)source.Attribute("Id"))
-                {
-                    return "";
-                }
+                return "";
             }
             var copy = Copy(ds, ds.Folder((int)source.Attribute("Id")), target);
             ds.Save();
