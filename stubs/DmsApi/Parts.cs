@@ -348,20 +348,19 @@ namespace DmsApi
         public string CopyFolder(string sourceFolderOdmaid, string targetParentOdmaid)
         {
             Datasource ds;
-            Datasource sourceDs;
             string user;
+            string sourceDs;
+            char kind;
+            int number;
             var target = _provider.Session(targetParentOdmaid, 'F', out ds, out user);
-            var source = Datasource.Find(sourceFolderOdmaid, 'F', out sourceDs);
-            if (target == null || source == null || sourceDs.Name != ds.Name
-                || ds.SubFolders(target).Any(f => (string)f.Attribute("Name") == (string)source.Attribute("Name")))
+            var source = target != null && Datasource.Parse(sourceFolderOdmaid, out sourceDs, out kind, out number) && kind == 'F'
+                && sourceDs == ds.Name ? ds.Folder(number) : null;
+            if (source == null || ds.SubFolders(target).Any(f => (string)f.Attribute("Name") == (string)source.Attribute("Name"))
+                || ds.Lineage(target).Contains(source))
             {
                 return "";
             }
-            if (ds.Lineage(target).Any(f => (int)f.Attribute("Id") == (int)source.Attribute("Id")))
-            {
-                return "";
-            }
-            var copy = Copy(ds, ds.Folder((int)source.Attribute("Id")), target);
+            var copy = Copy(ds, source, target);
             ds.Save();
             return ds.Id(copy);
         }
