@@ -77,6 +77,13 @@ namespace DmsApi
             return true;
         }
 
+        // Checked out by a user other than this one.
+        private static bool LockedByOther(XElement doc, string user)
+        {
+            var owner = (string)doc.Attribute("LockedBy");
+            return owner != null && owner != user;
+        }
+
         // Copies with the source's time, so that the two can be compared later.
         private static void Copy(string source, string target)
         {
@@ -120,7 +127,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || doc.Attribute("VersionOf") != null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || doc.Attribute("VersionOf") != null || LockedByOther(doc, user))
             {
                 return false;
             }
@@ -180,7 +187,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || doc.Attribute("VersionOf") != null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || doc.Attribute("VersionOf") != null || LockedByOther(doc, user))
             {
                 return null;
             }
@@ -232,7 +239,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || LockedByOther(doc, user))
             {
                 return false;
             }
