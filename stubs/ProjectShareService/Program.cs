@@ -134,9 +134,9 @@ class Share(string root, BlobContainerClient container)
         File.WriteAllText(FileOf(p, (string)rec["instanceId"]), rec.ToJsonString());
     }
 
-    JsonObject New(string p, string cls, string parent, JsonObject properties)
+    JsonObject New(string p, string cls, string parent, JsonObject properties, string id = null)
     {
-        var rec = new JsonObject { ["instanceId"] = Guid.NewGuid().ToString("D"), ["className"] = cls, ["parent"] = parent, ["deleted"] = false, ["properties"] = properties };
+        var rec = new JsonObject { ["instanceId"] = id ?? Guid.NewGuid().ToString("D"), ["className"] = cls, ["parent"] = parent, ["deleted"] = false, ["properties"] = properties };
         Save(p, rec);
         return rec;
     }
@@ -234,10 +234,7 @@ class Share(string root, BlobContainerClient container)
         {
             if ((string)instance["instanceId"] != p) return Error(400, "InvalidRequest", "The root folder's id must be the project id");
             if (Load(p, p) != null) return Error(409, "InstanceExists", "The project's root folder exists");
-            var root = new JsonObject { ["instanceId"] = p, ["className"] = "Folder", ["parent"] = null, ["deleted"] = false,
-                ["properties"] = new JsonObject { ["Name"] = p, ["Description"] = null, ["RootFolder"] = true } };
-            Save(p, root);
-            return Changed(201, "Created", Out(p, root));
+            return Changed(201, "Created", Out(p, New(p, "Folder", null, new JsonObject { ["Name"] = p, ["Description"] = null, ["RootFolder"] = true }, p)));
         }
 
         var parent = (string)instance["relationshipInstances"]?[0]?["relatedInstance"]?["instanceId"];
