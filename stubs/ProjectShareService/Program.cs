@@ -186,10 +186,13 @@ class Share(string root, BlobContainerClient container)
     string Sas(string p, string id, BlobSasPermissions access) =>
         Blob(p, id).GenerateSasUri(access, DateTimeOffset.UtcNow.AddHours(1)).ToString();
 
-    long? BlobLength(string p, string id)
+    // Marks the file's content as there, with the uploaded blob's length; false when nothing is uploaded.
+    bool TakeUpload(string p, JsonObject file)
     {
-        try { return Blob(p, id).GetProperties().Value.ContentLength; }
-        catch (RequestFailedException e) when (e.Status == 404) { return null; }
+        try { Props(file)["Size"] = Blob(p, (string)file["instanceId"]).GetProperties().Value.ContentLength; }
+        catch (RequestFailedException e) when (e.Status == 404) { return false; }
+        Props(file)["FileExists"] = true;
+        return true;
     }
 
     static string Now => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
@@ -291,13 +294,8 @@ class Share(string root, BlobContainerClient container)
         else if (LockedByOther(rec, user))
             return Error(409, "FileLocked", "The file is locked by another user");
         if (given["Size"] != null) props["Size"] = long.Parse(given["Size"].ToString());
-        if (given["FileExists"]?.GetValue<bool>() == true)
-        {
-            var length = BlobLength(p, id);
-            if (length == null) return Error(409, "NoContent", "The file's content is not uploaded");
-            props["FileExists"] = true;
-            props["Size"] = length;
-        }
+        if (given["FileExists"]?.GetValue<bool>() == true && !TakeUpload(p, rec))
+            return Error(409, "NoContent", "The file's content is not uploaded");
         if (given.ContainsKey("CustomProperties")) props["CustomProperties"] = given["CustomProperties"]?.DeepClone();
         if (given["Name"] != null) props["Name"] = (string)given["Name"];
         if (given.ContainsKey("Description")) props["Description"] = (string)given["Description"];
@@ -332,10 +330,7 @@ class Share(string root, BlobContainerClient container)
             return Error(404, "InstanceNotFound", "The access key is not found");
         var file = Find(p, "File", (string)key["parent"]);
         if (file == null) return Error(404, "InstanceNotFound", "The file is not found");
-        var length = BlobLength(p, (string)file["instanceId"]);
-        if (length == null) return Error(409, "NoContent", "The file's content is not uploaded");
-        Props(file)["FileExists"] = true;
-        Props(file)["Size"] = length;
+        if (!TakeUpload(p, file)) return Error(409, "NoContent", "The file's content is not uploaded");
         Touch(file, user);
         Save(p, file);
         File.Delete(FileOf(p, keyId));
