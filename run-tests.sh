@@ -36,11 +36,12 @@ SHARE_DATA_DIR="$work/share" AZURITE_BLOB_ENDPOINT="http://127.0.0.1:$az_port/de
 pids+=($!)
 
 discovery="http://127.0.0.1:$share_port/WebService/GetUrl"
+up() { curl -s -o /dev/null "http://127.0.0.1:$az_port/" && curl -sf -o /dev/null "$discovery?url=ProjectShare.Url&region=1"; }
 for _ in $(seq 60); do
-  curl -s -o /dev/null "http://127.0.0.1:$az_port/" && curl -sf -o /dev/null "$discovery?url=ProjectShare.Url&region=1" && break
+  up && break
   sleep 1
 done
-if ! curl -sf -o /dev/null "$discovery?url=ProjectShare.Url&region=1"; then
+if ! up; then
   echo "The share stand-in or Azurite did not start:"; cat "$work/azurite.log" "$work/share.log"; exit 1
 fi
 
