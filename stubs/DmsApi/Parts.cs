@@ -77,6 +77,13 @@ namespace DmsApi
             return true;
         }
 
+        // Checked out by a user other than this one.
+        private static bool LockedByOther(XElement doc, string user)
+        {
+            var owner = (string)doc.Attribute("LockedBy");
+            return owner != null && owner != user;
+        }
+
         // Copies with the source's time, so that the two can be compared later.
         private static void Copy(string source, string target)
         {
@@ -120,7 +127,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || doc.Attribute("VersionOf") != null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || doc.Attribute("VersionOf") != null || LockedByOther(doc, user))
             {
                 return false;
             }
@@ -180,7 +187,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || doc.Attribute("VersionOf") != null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || doc.Attribute("VersionOf") != null || LockedByOther(doc, user))
             {
                 return null;
             }
@@ -232,7 +239,7 @@ namespace DmsApi
             Datasource ds;
             string user;
             var doc = _provider.Session(odmaid, 'D', out ds, out user);
-            if (doc == null || (doc.Attribute("LockedBy") != null && (string)doc.Attribute("LockedBy") != user))
+            if (doc == null || LockedByOther(doc, user))
             {
                 return false;
             }
@@ -348,23 +355,19 @@ namespace DmsApi
         public string CopyFolder(string sourceFolderOdmaid, string targetParentOdmaid)
         {
             Datasource ds;
-            Datasource sourceDs;
             string user;
+            string sourceDs;
+            char kind;
+            int number;
             var target = _provider.Session(targetParentOdmaid, 'F', out ds, out user);
-            var source = Datasource.Find(sourceFolderOdmaid, 'F', out sourceDs);
-            if (target == null || source == null || sourceDs.Name != ds.Name
-                || ds.SubFolders(target).Any(f => (string)f.Attribute("Name") == (string)source.Attribute("Name")))
+            var source = target != null && Datasource.Parse(sourceFolderOdmaid, out sourceDs, out kind, out number) && kind == 'F'
+                && sourceDs == ds.Name ? ds.Folder(number) : null;
+            if (source == null || ds.SubFolders(target).Any(f => (string)f.Attribute("Name") == (string)source.Attribute("Name"))
+                || ds.Lineage(target).Contains(source))
             {
                 return "";
             }
-            for (var f = target; f != null; f = ds.Folder((int?)f.Attribute("Parent")))
-            {
-                if ((int)f.Attribute("Id") == (int)source.Attribute("Id"))
-                {
-                    return "";
-                }
-            }
-            var copy = Copy(ds, ds.Folder((int)source.Attribute("Id")), target);
+            var copy = Copy(ds, source, target);
             ds.Save();
             return ds.Id(copy);
         }

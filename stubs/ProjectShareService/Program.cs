@@ -134,9 +134,9 @@ class Share(string root, BlobContainerClient container)
         File.WriteAllText(FileOf(p, (string)rec["instanceId"]), rec.ToJsonString());
     }
 
-    JsonObject New(string p, string cls, string parent, JsonObject properties)
+    JsonObject New(string p, string cls, string parent, JsonObject properties, string id = null)
     {
-        var rec = new JsonObject { ["instanceId"] = Guid.NewGuid().ToString("D"), ["className"] = cls, ["parent"] = parent, ["deleted"] = false, ["properties"] = properties };
+        var rec = new JsonObject { ["instanceId"] = id ?? Guid.NewGuid().ToString("D"), ["className"] = cls, ["parent"] = parent, ["deleted"] = false, ["properties"] = properties };
         Save(p, rec);
         return rec;
     }
@@ -186,10 +186,13 @@ class Share(string root, BlobContainerClient container)
     string Sas(string p, string id, BlobSasPermissions access) =>
         Blob(p, id).GenerateSasUri(access, DateTimeOffset.UtcNow.AddHours(1)).ToString();
 
-    long? BlobLength(string p, string id)
+    // Marks the file's content as there, with the uploaded blob's length; false when nothing is uploaded.
+    bool TakeUpload(string p, JsonObject file)
     {
-        try { return Blob(p, id).GetProperties().Value.ContentLength; }
-        catch (RequestFailedException e) when (e.Status == 404) { return null; }
+        try { Props(file)["Size"] = Blob(p, (string)file["instanceId"]).GetProperties().Value.ContentLength; }
+        catch (RequestFailedException e) when (e.Status == 404) { return false; }
+        Props(file)["FileExists"] = true;
+        return true;
     }
 
     static string Now => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
@@ -234,10 +237,7 @@ class Share(string root, BlobContainerClient container)
         {
             if ((string)instance["instanceId"] != p) return Error(400, "InvalidRequest", "The root folder's id must be the project id");
             if (Load(p, p) != null) return Error(409, "InstanceExists", "The project's root folder exists");
-            var root = new JsonObject { ["instanceId"] = p, ["className"] = "Folder", ["parent"] = null, ["deleted"] = false,
-                ["properties"] = new JsonObject { ["Name"] = p, ["Description"] = null, ["RootFolder"] = true } };
-            Save(p, root);
-            return Changed(201, "Created", Out(p, root));
+            return Changed(201, "Created", Out(p, New(p, "Folder", null, new JsonObject { ["Name"] = p, ["Description"] = null, ["RootFolder"] = true }, p)));
         }
 
         var parent = (string)instance["relationshipInstances"]?[0]?["relatedInstance"]?["instanceId"];
@@ -294,13 +294,8 @@ class Share(string root, BlobContainerClient container)
         else if (LockedByOther(rec, user))
             return Error(409, "FileLocked", "The file is locked by another user");
         if (given["Size"] != null) props["Size"] = long.Parse(given["Size"].ToString());
-        if (given["FileExists"]?.GetValue<bool>() == true)
-        {
-            var length = BlobLength(p, id);
-            if (length == null) return Error(409, "NoContent", "The file's content is not uploaded");
-            props["FileExists"] = true;
-            props["Size"] = length;
-        }
+        if (given["FileExists"]?.GetValue<bool>() == true && !TakeUpload(p, rec))
+            return Error(409, "NoContent", "The file's content is not uploaded");
         if (given.ContainsKey("CustomProperties")) props["CustomProperties"] = given["CustomProperties"]?.DeepClone();
         if (given["Name"] != null) props["Name"] = (string)given["Name"];
         if (given.ContainsKey("Description")) props["Description"] = (string)given["Description"];
@@ -335,10 +330,7 @@ class Share(string root, BlobContainerClient container)
             return Error(404, "InstanceNotFound", "The access key is not found");
         var file = Find(p, "File", (string)key["parent"]);
         if (file == null) return Error(404, "InstanceNotFound", "The file is not found");
-        var length = BlobLength(p, (string)file["instanceId"]);
-        if (length == null) return Error(409, "NoContent", "The file's content is not uploaded");
-        Props(file)["FileExists"] = true;
-        Props(file)["Size"] = length;
+        if (!TakeUpload(p, file)) return Error(409, "NoContent", "The file's content is not uploaded");
         Touch(file, user);
         Save(p, file);
         File.Delete(FileOf(p, keyId));
