@@ -43,10 +43,13 @@ namespace Tests
                 CheckInProject(Id(ds, "F1"), n + ".PwdiProj", p => { })))).ToList();
             var settings = new SettingsViewModel();
             settings.SelectedRecentListSize = 3;
-            var stored = new StringCollection { "p1;projects/Old.PwdiProj" };
+            // stored while the size was 5
+            var stored = new StringCollection { "p1;projects/Old.PwdiProj", "p2;projects/Old2.PwdiProj", "p3;projects/Old3.PwdiProj", "p4;projects/Old4.PwdiProj", "p5;projects/Old5.PwdiProj" };
             var list = new RecentListViewModel(null, () => stored);
-            Assert.Equal("Old.PwdiProj", list.Items.Single().Name);
+            Assert.Equal("Old.PwdiProj", list.Items.First().Name);
 
+            list.AddProjectDocument(docs[0]);
+            Assert.Equal(new[] { "A.PwdiProj", "Old.PwdiProj", "Old2.PwdiProj" }, stored.Cast<string>().Select(e => e.Split(';')[2]));
             docs.ForEach(list.AddProjectDocument);
             list.AddProjectDocument(docs[1]);
 

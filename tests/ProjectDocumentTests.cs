@@ -92,6 +92,12 @@ namespace Tests
             Assert.Equal(HttpStatusCode.OK, reader.Reload(false));
             Assert.Equal(new[] { "Wip", "Publish" }, Names(reader.Project.Folders));
             Assert.Same(reader.Project.Folders.Last(), reloaded[reader.Project.Folders.Last().Id]);
+
+            // deleted on the server: a project that has not reached its document yet finds it removed
+            var late = Open(id);
+            Assert.True(Dms.Provider.Document.Delete(id));
+            Assert.Null(late.Document);
+            Assert.Equal(HttpStatusCode.NotFound, late.Reload(false));
         }
 
         [Fact]

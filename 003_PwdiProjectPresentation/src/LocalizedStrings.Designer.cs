@@ -460,7 +460,7 @@ namespace PwdiProjectPresentation {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cannot open location &apos;{0}&apos; with &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Cannot open location &apos;{0}&apos;.
         /// </summary>
         public static string CannotOpenLocation {
             get {
@@ -3216,6 +3216,7 @@ namespace PwdiProjectPresentation {
         
         /// <summary>
         ///   Looks up a localized string similar to Cannot open the project {0}
+        ///{1}
         ///Would you like to remove it from Recent Projects list?.
         /// </summary>
         public static string ProjectDocumentManager_OpenProject_Cannot_open_the_project_CC__0_Would_you_like_to_remove_it_from_Recent_Projects_list {
@@ -3448,7 +3449,8 @@ namespace PwdiProjectPresentation {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Are you shure you want to unlock project {0}..
+        ///   Looks up a localized string similar to Are you shure you want to unlock project {0}.
+        ///It is locked by {1} since {2}..
         /// </summary>
         public static string ProjectNodeViewModel_UnlockCmdExecute_ {
             get {

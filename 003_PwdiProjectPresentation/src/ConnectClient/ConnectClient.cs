@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Bentley.Connect.Client.API;
 using Bentley.Connect.Client.API.V1;
 using Bentley.Connect.Client.API.V1.Interface;
 using PwdiProjectPresentation.ProjectShare;
@@ -41,9 +42,21 @@ namespace PwdiProjectPresentation.ConnectClient
             return user != null && string.Equals(user.UserId.ToString(), userId, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Null when no token can be had (for example nobody is signed in); the reason is written
+        /// as an error.
+        /// </summary>
         public string GetSerializedDelegateSecurityToken(string relyingPartyUrl)
         {
-            return _api.GetSerializedDelegateSecurityToken(relyingPartyUrl);
+            try
+            {
+                return _api.GetSerializedDelegateSecurityToken(relyingPartyUrl);
+            }
+            catch (ConnectClientAPIException ex)
+            {
+                Messages.Ump.Provider.WriteError(ex.GetUserErrorMessage(), true);
+                return null;
+            }
         }
 
         /// <summary>

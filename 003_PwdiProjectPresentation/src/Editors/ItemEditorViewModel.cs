@@ -82,7 +82,7 @@ namespace PwdiProjectPresentation.Editors
                     return;
 
                 var id = dialog.SelectedOdmaids.First();
-                var fileName = Dms.Dms.Provider.DocumentInfo.GetFileName(id);
+                var fileName = System.IO.Path.GetFileName(Dms.Dms.Provider.DocumentInfo.GetFileName(id));
                 if (string.IsNullOrEmpty(Name))
                     Name = fileName;
                 Document = new RepositoryObjectRef

@@ -383,7 +383,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             }
             catch
             {
-                Provider.MsgBox(LocalizedStrings.CannotOpenLocation, LocalizedStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                Provider.MsgBox(string.Format(LocalizedStrings.CannotOpenLocation, Pfolder.MappedRepositoryFolder.RepositoryPath), LocalizedStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -278,7 +278,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             }
             catch
             {
-                Ump.Provider.MsgBox(LocalizedStrings.CannotOpenLocation, LocalizedStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                Ump.Provider.MsgBox(string.Format(LocalizedStrings.CannotOpenLocation, Pitem.Document.RepositoryPath), LocalizedStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -698,11 +699,13 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         /// <summary>
         /// Only folder nodes are reconciled against the actual objects. The two mapping nodes are
-        /// left as they are.
+        /// moved back behind the folder nodes that were appended.
         /// </summary>
         public override void UpdateChildren(Dictionary<Guid, NamedObject> actualObjects)
         {
             UpdateChildren<FolderNodeViewModel, ProjectFolder>(actualObjects, Project.Folders);
+            foreach (var mappings in _children.Where(c => !(c is FolderNodeViewModel)).ToList())
+                _children.Move(_children.IndexOf(mappings), _children.Count - 1);
         }
 
         #endregion

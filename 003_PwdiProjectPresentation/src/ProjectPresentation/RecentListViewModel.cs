@@ -55,13 +55,13 @@ namespace PwdiProjectPresentation.ProjectPresentation
                                                  : doc.Moniker
                     });
                     // The new item was appended at the end; after the move to the front, the last
-                    // index holds the oldest entry, which is what gets dropped when the list
-                    // exceeds MaxListSize.
+                    // index holds the oldest entry, and the oldest entries are dropped while the
+                    // list exceeds MaxListSize.
                     var count = Items.Count - 1;
                     if (Items.Count > 1)
                         Items.Move(count, 0);
-                    if (Items.Count > MaxListSize)
-                        Items.RemoveAt(count);
+                    while (Items.Count > MaxListSize)
+                        Items.RemoveAt(Items.Count - 1);
                     Save();
                 }
                 catch { }

@@ -80,7 +80,8 @@ namespace PwdiProjectPresentationDocument
                             bool reConfirmNeeded = true;
                             PwdiProjectPresentationDms.Dms.Provider.Document.Open(Odmaid, DmsApi.OpenDocumentMode.ReadOnly, ref path, ref reConfirmNeeded);
                         }
-                        _document = new ProjectStorage.PwProjectDocument(DmsApi.Storage.DmsDocument.FromOdmaid(PwdiProjectPresentationDms.Dms.Provider, Odmaid));
+                        var dmsDocument = DmsApi.Storage.DmsDocument.FromOdmaid(PwdiProjectPresentationDms.Dms.Provider, Odmaid);
+                        _document = dmsDocument == null ? null : new ProjectStorage.PwProjectDocument(dmsDocument);
                     }
                     else
                     {

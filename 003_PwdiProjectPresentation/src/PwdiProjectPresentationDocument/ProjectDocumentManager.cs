@@ -66,9 +66,10 @@ namespace PwdiProjectPresentationDocument
                 {
                     var connection = Dms.Provider.GetConnectionByDocument(odmaid);
 
-                    // An explicit open is attempted only when no logged-in connection for this
-                    // document is the active one. Otherwise the moniker is built directly below.
-                    if (connection == null || !connection.IsLoggedIn || Dms.Provider.ActiveConnection != connection)
+                    // An explicit open is attempted when no logged-in connection for this document
+                    // is the active one, or the document is not found. Otherwise the moniker is
+                    // built directly below.
+                    if (connection == null || !connection.IsLoggedIn || Dms.Provider.ActiveConnection != connection || DmsDocument.FromOdmaid(Dms.Provider, odmaid) == null)
                     {
                         var cache = true;
 
