@@ -434,9 +434,9 @@ namespace IssuesPresentation
         internal void UpdateAttachmentsLoading()
         {
             // Loading stays true while any attachment is still loading its image. For example,
-            // with three attachments and one still loading, the flag is true. _attachments must
-            // not be null when this is called.
-            AttachmentsLoading = _attachments.Any(att => att.ImageLoading);
+            // with three attachments and one still loading, the flag is true. While the list is
+            // not fetched (null), nothing is loading.
+            AttachmentsLoading = _attachments?.Any(att => att.ImageLoading) == true;
         }
 
         public bool AttachmentsLoading
