@@ -466,10 +466,22 @@ namespace IssuesPresentation
             Task.Factory.StartNew(() =>
             {
                 CommentsLoading = true;
-                // The comments are ordered newest first. Comments shows only the most recent one;
-                // AllComments shows the full list.
-                _allComments = _issue.Comments.OrderBy(c => c.DateModified).Reverse();
-                _comments = _allComments.Take(1);
+                try
+                {
+                    // The comments are ordered newest first. Comments shows only the most recent one;
+                    // AllComments shows the full list.
+                    _allComments = _issue.Comments.OrderBy(c => c.DateModified).Reverse();
+                    _comments = _allComments.Take(1);
+                }
+                catch (Exception e)
+                {
+                    // The getters are not raised, so a failed first fetch is not retried at once;
+                    // their next read fetches again.
+                    CommentsLoading = false;
+                    MsgProvider.LogMessage(LocalizedStrings.IssueViewModel_ReloadComments_Failed_to_load_the_comments,
+                        LogSeverity.Error, true, e);
+                    return;
+                }
                 CommentsLoading = false;
                 OnPropertyChanged(PropertySupport.ExtractPropertyName(() => Comments));
                 OnPropertyChanged(PropertySupport.ExtractPropertyName(() => AllComments));
@@ -482,7 +494,7 @@ namespace IssuesPresentation
             {
                 // While a load is in progress, null is returned so the binding shows nothing. The
                 // getter is queried again when the Comments notification fires after the load
-                // finishes.
+                // succeeds.
                 if (CommentsLoading) return null;
                 if (IsNew) return null;
                 if (null == _comments)
@@ -516,8 +528,17 @@ namespace IssuesPresentation
                 // The flag is set before the server call, so a getter that reads it during the add
                 // returns null instead of starting a parallel reload.
                 CommentsLoading = true;
-                _issue.AddComment(comment);
-                ReloadComments();
+                try
+                {
+                    _issue.AddComment(comment);
+                    ReloadComments();
+                }
+                catch (Exception e)
+                {
+                    CommentsLoading = false;
+                    MsgProvider.LogMessage(LocalizedStrings.IssueViewModel_AddComment_Failed_to_add_the_comment,
+                        LogSeverity.Error, true, e);
+                }
             });
         }
 

@@ -433,11 +433,29 @@ namespace IssuesPresentation {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Failed to add the comment.
+        /// </summary>
+        public static string IssueViewModel_AddComment_Failed_to_add_the_comment {
+            get {
+                return ResourceManager.GetString("IssueViewModel_AddComment_Failed_to_add_the_comment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Failed to delete the attachment.
         /// </summary>
         public static string IssueViewModel_DeleteAttachment_Failed_to_delete_the_attachment {
             get {
                 return ResourceManager.GetString("IssueViewModel_DeleteAttachment_Failed_to_delete_the_attachment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to load the comments.
+        /// </summary>
+        public static string IssueViewModel_ReloadComments_Failed_to_load_the_comments {
+            get {
+                return ResourceManager.GetString("IssueViewModel_ReloadComments_Failed_to_load_the_comments", resourceCulture);
             }
         }
         
