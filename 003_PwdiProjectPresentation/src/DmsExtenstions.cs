@@ -435,6 +435,8 @@ namespace PwdiProjectPresentation
                 Ump.Provider.WriteError(
                     string.Format(LocalizedStrings.DmsExtensions_ImportFileCreateVersion_Failed_to_overwrite_the_existing_document_while_import_for__0,
                         pw_name));
+                Dms.Provider.Document.Delete(odmaid);
+                return "";
             }
 
             // When unlock is false, the new document stays locked for the caller.
@@ -475,6 +477,8 @@ namespace PwdiProjectPresentation
                     var temp = Path.GetTempFileName();
                     File.Delete(temp);
                     var existing = Dms.Provider.PathFromOdmaId(odmaid);
+                    // Set when temp holds the document's own working copy, which failures put back.
+                    var restore = false;
 
                     if (Path.GetFullPath(sourceFileName).ToLower() != Path.GetFullPath(existing).ToLower())
                     {
@@ -483,6 +487,7 @@ namespace PwdiProjectPresentation
                     }
                     else
                     {
+                        restore = true;
                         // moving the file to the new location, if the move operation fails the copy is created instead
                         // since undo requires local copy
                         try
@@ -499,6 +504,7 @@ namespace PwdiProjectPresentation
                             catch
                             {
                                 Dms.Provider.WriteError("Cannot copy the file to temporary location, using copy instead");
+                                return null;
                             }
                         }
                     }
@@ -511,6 +517,11 @@ namespace PwdiProjectPresentation
                     {
                         Ump.Provider.WriteError(
                             string.Format(LocalizedStrings.DmsExtensions_ImportFileCreateVersion_Cannot_lock_existing_document_while_import_for__0, sourceFileName));
+                        if (restore)
+                        {
+                            File.Delete(sourceFileName);
+                            File.Move(temp, sourceFileName);
+                        }
                         return null;
                     }
 
@@ -523,9 +534,14 @@ namespace PwdiProjectPresentation
                             Ump.Provider.WriteError(
                                 string.Format(LocalizedStrings.DmsExtensions_ImportFileCreateVersion_Failed_to_create_version_while_import_for__0,
                                     sourceFileName));
-                            // On failure the document is unlocked and null is returned, and temp
-                            // is left in place.
+                            // On failure the document is unlocked, the working copy moved to temp
+                            // is put back, and null is returned.
                             Dms.Provider.Document.UnLock(odmaid, true);
+                            if (restore)
+                            {
+                                File.Delete(sourceFileName);
+                                File.Move(temp, sourceFileName);
+                            }
                             return null;
                         }
 
@@ -542,6 +558,8 @@ namespace PwdiProjectPresentation
                         Ump.Provider.WriteError(
                             string.Format(LocalizedStrings.DmsExtensions_ImportFileCreateVersion_Failed_to_overwrite_the_existing_document_while_import_for__0,
                                 sourceFileName));
+                        Dms.Provider.Document.UnLock(odmaid, true);
+                        return null;
                     }
 
                     // The document is reset to the first state of the folder workflow, but only
