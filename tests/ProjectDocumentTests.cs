@@ -57,6 +57,7 @@ namespace Tests
             Assert.False(pd.CheckedOut);
             Assert.Equal(id, pd.Document.ID);
             Assert.Equal(Id(ds, "F1"), pd.Document.FolderOdmaId);
+            Assert.Equal(@"pw:\\" + ds + @"\Projects\Bridge.PwdiProj", pd.DocumentPath);
 
             var manager = new ProjectDocumentManager();
             var current = new List<ProjectDocument>();

@@ -133,7 +133,7 @@ namespace PwdiProjectPresentationDocument
             {
                 // The getter of Document can open the document and build its mapping as a side
                 // effect.
-                if (_documentPath == null && Document != null)
+                if (string.IsNullOrEmpty(_documentPath) && Document != null)
                     return Document.Moniker;
                 return _documentPath;
             }
