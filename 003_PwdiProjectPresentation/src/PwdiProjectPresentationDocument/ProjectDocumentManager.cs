@@ -101,7 +101,8 @@ namespace PwdiProjectPresentationDocument
                                 // This returns after the prompt whatever the answer. The generic
                                 // message below is shown only when there is no logged-in
                                 // connection, no list, or no matching item.
-                                return false;
+                                if (item != null)
+                                    return false;
                             }
                             Ump.Provider.MsgBox(LocalizedStrings.ProjectDocumentManager_OpenProject_Cannot_open_the_project_, LocalizedStrings.ProjectDocumentManager_OpenProject_Open_project, MessageBoxButton.OK, MessageBoxImage.Error);
                             return false;
