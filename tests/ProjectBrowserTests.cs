@@ -105,6 +105,11 @@ namespace Tests
         {
             var ds = NewDatasource();
             var other = NewDatasource();
+            // the standards folder picked before the location
+            var early = new CreateProjectVm { PwFolder = new Folder(Id(ds, "F3"), Dms.Provider) };
+            Assert.False(early.CanCopyHaveStandardsFolder);
+            early.ProjectFolder = new Folder(Id(ds, "F1"), Dms.Provider);
+            Assert.True(early.CanCopyHaveStandardsFolder && early.CreateCopyOfStandardsFolder);
             var vm = new CreateProjectVm { ProjectFolder = new Folder(Id(ds, "F1"), Dms.Provider) };
             Assert.Equal(LocalizedStrings.Project_name_requried, vm.WarningText);
 

@@ -354,22 +354,20 @@ namespace PwdiProjectPresentation.Editors
             get
             {
                 // This getter also writes CreateCopyOfStandardsFolder: every path that returns
-                // false, except the cloud one, forces the copy option off.
+                // false, except the cloud one and the one with no location, forces the copy off.
                 if (!this.HaveStandardsFolder)
                 {
                     this.CreateCopyOfStandardsFolder = false;
                     return false;
                 }
 
-                // A cloud project target never allows copying, but the user's copy choice is left
-                // unchanged on this path.
-                if (this.ConnectProjectDocument != null)
+                // A cloud project target never allows copying, nor does a location not chosen yet,
+                // but the user's copy choice is left unchanged on this path.
+                if (this.ConnectProjectDocument != null || this.ProjectFolder == null)
                 {
                     return false;
                 }
 
-                // Assumes ProjectFolder is set once the cloud case is excluded; with neither
-                // target chosen this dereferences null.
                 var projectDataSource = this.ProjectFolder.OdmaId.GetDatasource();
                 if (this.PwFolder != null)
                 {
@@ -596,8 +594,9 @@ namespace PwdiProjectPresentation.Editors
 
                         this.BrowsePwFolderCmd.RaiseCanExecuteChanged();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Ump.Provider.WriteError(LocalizedStrings.ProjectDocumentManager_OpenProject_Cannot_open_the_project_ + ex.Message, true);
                     }
                 }
             }
