@@ -37,7 +37,7 @@ namespace PwdiProjectPresentation.Utils
                             System.Web.Script.Serialization.JavaScriptSerializer jsonSerializer = new System.Web.Script.Serialization.JavaScriptSerializer();
                             BuddiServiceResponse myDeserializedObject = jsonSerializer.Deserialize<BuddiServiceResponse>(responceFromServer);
                             object value = null;
-                            if (myDeserializedObject != null)
+                            if (myDeserializedObject != null && myDeserializedObject.result != null)
                                 myDeserializedObject.result.TryGetValue("url", out value);
                             if (value is string)
                                 return (value as string);
@@ -46,8 +46,11 @@ namespace PwdiProjectPresentation.Utils
                 }
                 catch (WebException webException)
                 {
-                    // Web errors are swallowed here and the task yields null.
+                    // Web errors are swallowed here and the task yields null; an error response is
+                    // closed so its connection goes back to the pool.
                     webResponse = (HttpWebResponse)webException.Response;
+                    if (webResponse != null)
+                        webResponse.Close();
                 }
                 return null;
             });
