@@ -310,11 +310,16 @@ namespace PwdiProjectPresentation.Utils
             {
                 foreach (var subfolderPath in Directory.GetDirectories(folder))
                 {
+                    // On a mapped drive a new entry is stored by its network path, so that form
+                    // counts as present and matches too.
+                    var networkPath = subfolderPath.GetNetworkPathFromMappedDrivePath();
                     actualFolderIds.Add(subfolderPath);
+                    actualFolderIds.Add(networkPath);
 
                     // Any folder with a mapping is matched, whatever its repository type. The
-                    // match is on the path exactly as Directory.GetDirectories returns it.
-                    var pwItemsFolder = projectFolder.Folders.FirstOrDefault(f => f.MappedRepositoryFolder != null && f.MappedRepositoryFolder.RepositoryId == subfolderPath);
+                    // match is on the path as Directory.GetDirectories returns it, or its network
+                    // form.
+                    var pwItemsFolder = projectFolder.Folders.FirstOrDefault(f => f.MappedRepositoryFolder != null && (f.MappedRepositoryFolder.RepositoryId == subfolderPath || f.MappedRepositoryFolder.RepositoryId == networkPath));
 
                     if (pwItemsFolder != null)
                     {
@@ -326,7 +331,6 @@ namespace PwdiProjectPresentation.Utils
                         //If a folder with such path is not found, compose new one with its name and path
                         var name = Path.GetFileName(subfolderPath);
                         // New entries store the network form of the path as both id and path.
-                        var networkPath = subfolderPath.GetNetworkPathFromMappedDrivePath();
                         var tmp_subfolder =
                             new ProjectFolder
                             {
@@ -363,15 +367,16 @@ namespace PwdiProjectPresentation.Utils
             {
                 foreach (var docPath in Directory.GetFiles(folder))
                 {
+                    var networkPath = docPath.GetNetworkPathFromMappedDrivePath();
                     actualDocumentIds.Add(docPath);
+                    actualDocumentIds.Add(networkPath);
 
                     // Existing local items are left unchanged. Only missing files get a new item.
-                    var item = projectFolder.Items.FirstOrDefault(i => i.Document != null && i.Document.RepositoryId == docPath);
+                    var item = projectFolder.Items.FirstOrDefault(i => i.Document != null && (i.Document.RepositoryId == docPath || i.Document.RepositoryId == networkPath));
 
                     if (item == null)
                     {
                         var name = Path.GetFileName(docPath);
-                        var networkPath = docPath.GetNetworkPathFromMappedDrivePath();
                         var newItem =
                             new ProjectItem
                             {
