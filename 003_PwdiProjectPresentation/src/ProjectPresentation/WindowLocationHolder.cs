@@ -55,6 +55,10 @@ namespace PwdiProjectPresentation.ProjectPresentation
             if (property == null)
                 return;
 
+            // A minimized window has off-screen bounds; the last saved placement is kept instead.
+            if (_wnd.WindowState == WindowState.Minimized)
+                return;
+
             // Invariant culture keeps the decimal separator stable across locales, so the stored
             // string parses back the same.
             var culture = CultureInfo.InvariantCulture;
