@@ -560,15 +560,16 @@ namespace PwdiProjectPresentation.NodeViewModels
                 string projectId = Project.ConnectProjectId;
                 string projectName = Project.ConnectProjectName;
 
+                // When no WPF Application exists, for example when hosted from Windows Forms,
+                // one is created here on the calling thread, whose message loop runs its
+                // dispatcher, so the chooser queued below runs.
+                var currentApplication = System.Windows.Application.Current == null ? new System.Windows.Application() : System.Windows.Application.Current;
+
                 // Choosing the project is deferred by 200 ms and then queued at ApplicationIdle,
                 // so the chooser opens after the context menu has closed and pending messages have
                 // been pumped. The DoEvents calls pump Windows Forms messages for the same reason.
                 Task.Delay(200).ContinueWith(t =>
                 {
-                    // When no WPF Application exists, for example when hosted from Windows Forms,
-                    // one is created so a dispatcher is available to run the chooser.
-                    var currentApplication = System.Windows.Application.Current == null ? new System.Windows.Application() : System.Windows.Application.Current;
-
                     currentApplication.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() =>
                     {
                         System.Windows.Forms.Application.DoEvents();
