@@ -259,6 +259,7 @@ namespace PwdiProjectPresentation.Editors
                     // Project-share folders have no environment, so the field is blanked rather
                     // than left from an earlier server link.
                     FolderEnvironment = ""; // This parameter is not applicable to Project Share
+                    OnPropertyChanged(PropertySupport.ExtractPropertyName(() => FolderEnvironment));
                     _requiredMappingEnv = null;
 
                     OnPropertyChanged(PropertySupport.ExtractPropertyName(() => IsPWMapped));

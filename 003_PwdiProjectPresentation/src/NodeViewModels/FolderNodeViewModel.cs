@@ -36,13 +36,13 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         private void UpdateMappingState()
         {
-            // The three flags are reset only when a mapping exists, so a folder whose mapping was
-            // removed keeps its previous flag values.
+            // The three flags are reset first, so a folder whose mapping was removed shows as
+            // unmapped.
+            IsPwMapped = false;
+            IsLocalMapped = false;
+            IsProjectShareMapped = false;
             if (Pfolder.MappedRepositoryFolder != null)
             {
-                 IsPwMapped = false;
-                 IsLocalMapped = false;
-                 IsProjectShareMapped = false;
                 if (Pfolder.MappedRepositoryFolder.Repository.RepositoryType == RepositoryType.DMS)
                 {
                     IsPwMapped = true;

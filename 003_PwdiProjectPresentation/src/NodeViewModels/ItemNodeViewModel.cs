@@ -156,7 +156,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                                               ItemCommand =
                                                   new ObservableCommand(DocumentPropertiesCmdCanExecute,
                                                                         DocumentPropertiesCmdExecute, Object,
-                                                                        CommandId.ShowInExplorer)
+                                                                        CommandId.Properties)
                                           });
             }
 
@@ -208,11 +208,6 @@ namespace PwdiProjectPresentation.NodeViewModels
                     if (Ump.Provider.MsgBox(string.Format(LocalizedStrings.BaseTreeNodeWithCommandsVm_DeleteCmdExecute_Do_you_want_to_delete____0____, Object.Name), LocalizedStrings.Exclude_item,
                                         MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        // NeedUpdate is set as soon as the user confirms, before
-                        // HandleDeleteThisItem runs, so the lock is flagged even when the
-                        // linked-projects prompt is then declined.
-                        locker.NeedUpdate = true;
-
                         if (HandleDeleteThisItem())
                         {
                             // mark project as updated

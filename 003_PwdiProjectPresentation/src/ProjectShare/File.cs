@@ -207,6 +207,7 @@ namespace PwdiProjectPresentation.ProjectShare
 
         public string TryDownloadTo(string folder, string name = null)
         {
+            string tf = null;
             try
             {
                 using (var webClient = new WebClient())
@@ -230,7 +231,7 @@ namespace PwdiProjectPresentation.ProjectShare
 
                     // The file is downloaded to a temp file first, so a failed transfer does not
                     // damage an existing local copy.
-                    var tf = System.IO.Path.GetTempFileName();
+                    tf = System.IO.Path.GetTempFileName();
                     webClient.DownloadFile(Url, tf);
                     // The read-only flag set by a previous download must be cleared before the
                     // file can be overwritten.
@@ -247,6 +248,7 @@ namespace PwdiProjectPresentation.ProjectShare
             }
             catch
             {
+                if (tf != null) System.IO.File.Delete(tf);
                 Ump.Provider.WriteError("Failed to download file:" + Path, false);
             }
             return null;
@@ -260,7 +262,7 @@ namespace PwdiProjectPresentation.ProjectShare
         /// <summary>
         /// The file size is passed through to the service as it is.
         /// </summary>
-        public HttpStatusCode UnLock(long? fileSize = 0)
+        public HttpStatusCode UnLock(long? fileSize = null)
         {
             return ProjectShareAPI.UnLock(_projectId, IdString, fileSize);
         }

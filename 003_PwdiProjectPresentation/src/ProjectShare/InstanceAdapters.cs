@@ -98,7 +98,7 @@ namespace PwdiProjectPresentation.ProjectShare
                 properties = new Dictionary<string, object>
                 {
                     { "FileExists", false },
-                    { "Size", size.ToString() },
+                    { "Size", size },
                     { "Name", name },
                 },
                 relationshipInstances = new List<Relation>{

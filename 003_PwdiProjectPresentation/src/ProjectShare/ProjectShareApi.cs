@@ -280,10 +280,10 @@ namespace PwdiProjectPresentation.ProjectShare
         }
 
         /// <summary>
-        /// The file size is sent with the unlock. The default of 0 sends Size = 0; only an explicit
-        /// null leaves Size out of the body.
+        /// The file size is sent with the unlock. A null size, the default, leaves Size out of the
+        /// body.
         /// </summary>
-        public static HttpStatusCode UnLock(string connectProjectId, string fileId, long? fileSize = 0)
+        public static HttpStatusCode UnLock(string connectProjectId, string fileId, long? fileSize = null)
         {
             var file = new PsFile(fileId) { Locked = false };
             if (fileSize != null) file.Size = (long)fileSize;
