@@ -267,9 +267,6 @@ namespace PwdiProjectPresentation.NodeViewModels
                                           Object.Name), LocalizedStrings.BaseTreeNodeWithCommandsVm_DeleteCmdExecute_Delete,
                             MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        // NeedUpdate is set as soon as the user confirms, even if the subclass
-                        // then declines the delete.
-                        pl.NeedUpdate = true;
                         // The base implementation returns false, so delete does nothing unless a
                         // subclass overrides it.
                         if (HandleDeleteThisItem())
