@@ -271,16 +271,16 @@ namespace PwdiProjectPresentation.ProjectPresentation {
         /// <summary>
         /// Reorders a folder among its siblings under a project lock; returns false when the lock,
         /// a view model or the source folder can't be found. The parent is taken from
-        /// _lastSelectedItem, not from _sourceItem, so it relies on the dragged item being the last
+        /// _lastSelectedItem, not from sourceItem, so it relies on the dragged item being the last
         /// selected one.
         /// </summary>
-        private bool DropItem(TreeViewItem _sourceItem, TreeViewItem _targetItem) {
+        private bool DropItem(TreeViewItem sourceItem, TreeViewItem targetItem) {
 
             var parent = GetTreeViewItemParent(_lastSelectedItem);
             if (parent == null) return false;
-            var sourceVm = _sourceItem.DataContext as BaseTreeNodeVm;
+            var sourceVm = sourceItem.DataContext as BaseTreeNodeVm;
             if (sourceVm == null) return false;
-            var targetVm = _targetItem.DataContext as BaseTreeNodeVm;
+            var targetVm = targetItem.DataContext as BaseTreeNodeVm;
             if (targetVm == null) return false;
 
             var parentNodeVm = (parent as TreeViewItem).DataContext as BaseTreeNodeVm;
@@ -299,35 +299,35 @@ namespace PwdiProjectPresentation.ProjectPresentation {
                 var allFolders = ProjectBrowserViewModel.ProjectDocument.Project.GetAllFolders();
                 // Folders are looked up again by Id in the project model because the tree view
                 // models hold their own object references.
-                ProjectFolder _source = allFolders.FirstOrDefault(f => f.Id == sourceVm.Object.Id);
-                if (_source == null)
+                ProjectFolder sourceFolder = allFolders.FirstOrDefault(f => f.Id == sourceVm.Object.Id);
+                if (sourceFolder == null)
                     return false;
 
-                ProjectFolder _target = allFolders.FirstOrDefault(f => f.Id == targetVm.Object.Id);
+                ProjectFolder targetFolder = allFolders.FirstOrDefault(f => f.Id == targetVm.Object.Id);
 
-                IMovableChildFolders _parent = null;
+                IMovableChildFolders parentModel = null;
                 // The project root is not in GetAllFolders, so it is used directly as the parent.
                 if (parentNodeVm.Object is Project) {
-                    _parent = ProjectBrowserViewModel.ProjectDocument.Project;
+                    parentModel = ProjectBrowserViewModel.ProjectDocument.Project;
                 }
                 else {
 
-                    _parent = allFolders.FirstOrDefault(f => f.Id == parentNodeVm.Object.Id);
+                    parentModel = allFolders.FirstOrDefault(f => f.Id == parentNodeVm.Object.Id);
 
-                    if (_target == null)
+                    if (targetFolder == null)
                         return false;
 
                     // Dropping onto the parent folder rather than a sibling clears the target, so
                     // "before nothing" is passed on.
-                    if (parentNodeVm.Object.Id == _target.Id)
-                        _target = null;
+                    if (parentNodeVm.Object.Id == targetFolder.Id)
+                        targetFolder = null;
                 }
 
 
                 // A null target means the folder is moved to the end-or-first position chosen by
                 // MoveChlidFolderBefore; this happens when the drop lands on the parent node
                 // itself.
-                if (_parent.MoveChlidFolderBefore(_source, _target)) {
+                if (parentModel.MoveChlidFolderBefore(sourceFolder, targetFolder)) {
                     locker.NeedUpdate = true;
 
                     // Root-level moves reload the whole browser; deeper moves only refresh the
