@@ -125,12 +125,11 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             get
             {
-                var editor = new AttachmentEditorWindow()
+                return new AttachmentEditorWindow()
                 {
                     Title = LocalizedStrings.AttachmentNodeVm_EditorDialog_Attachment_Properties,
                     DataContext = Parent.AttachmentSource.Attachments.FirstOrDefault(a => a.Id == Attachment.Id)
                 };
-                return editor;
             }
         }
 

@@ -398,8 +398,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
             var obj = pi as NamedObject;
             if (obj == null) return null;
             var path = pi.PresentationPath;
-            var node = ProjectRoot.First();
-            BaseTreeNodeVm currentNode = node;
+            BaseTreeNodeVm currentNode = ProjectRoot.First();
             // ReSharper disable PossibleNullReferenceException
             foreach (var folder in path)
             {
@@ -413,8 +412,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
 
         public void Update(IWithParentFolder pi)
         {
-            var node = GetNodeVm(pi);
-            node?.InvalidateChildren();
+            GetNodeVm(pi)?.InvalidateChildren();
         }
 
         public void UpdateCommandsAvailability()

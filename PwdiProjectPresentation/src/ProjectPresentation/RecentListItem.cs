@@ -38,8 +38,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
             // The string needs at least two fields; when the name is missing it falls back to the
             // file name of the moniker.
             var parts = item.Split(Delimiter);
-            var rli = new RecentListItem(list) { Odmaid = parts[0], Moniker = parts[1], Name = parts.Length > 2 ? parts[2] : Path.GetFileName(parts[1]) };
-            return rli;
+            return new RecentListItem(list) { Odmaid = parts[0], Moniker = parts[1], Name = parts.Length > 2 ? parts[2] : Path.GetFileName(parts[1]) };
         }
 
         public RelayCommand OpenRecentProjectCmd { get; set; }

@@ -13,7 +13,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
         /// </summary>
         public SelectSource(IntPtr mainWindow)
         {
-            var wih = new System.Windows.Interop.WindowInteropHelper(this) { Owner = mainWindow };
+            new System.Windows.Interop.WindowInteropHelper(this) { Owner = mainWindow };
             InitializeComponent();
             Loaded += (sender, e) => MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
         }
