@@ -444,7 +444,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 // missing or logged out, give an empty string.
                 if (!IsPwItem)
                     return "";
-                var connection = ((DmsApi.Interfaces.ISession)Dms.Provider).GetConnectionByDocument(Pitem.Document.RepositoryId);
+                var connection = Dms.Provider.GetConnectionByDocument(Pitem.Document.RepositoryId);
                 if (connection == null || !connection.IsLoggedIn)
                     return "";
                 // The value reads as "user @ datasource".
