@@ -26,7 +26,7 @@ namespace PwdiProjectPresentation.ProjectPresentation
                 return SourceType.ProjectWise;
             // A saved default of zero means none was chosen, so any non-zero value skips the
             // dialog.
-            if (Settings.Default.DefaultProjectSource != 0)
+            if (Settings.Default.DefaultProjectSource != (int)SourceType.NotSet)
                 return (SourceType)Settings.Default.DefaultProjectSource;
 
             var dlg = new SelectSource(ProjectBrowserViewModel.MainWindow) { SelectSourceVm = new SelectSourceVm() };
