@@ -362,7 +362,7 @@ namespace IssuesPresentation.FormRender
         var indexes =
                       prevNames.
                                   Select (name=>name.Split ('_').Last()).
-                                  Select (strIdx => (int?) NullableTryParseInt32 (strIdx)).
+                                  Select (strIdx => NullableTryParseInt32 (strIdx)).
                                   Where (idx => idx.HasValue).ToList();
         // With no numbered match the result is "shot_1.png", so a suffix is always added.
         int? newIdx = indexes.Any() ? indexes.Max() + 1 : 1;
