@@ -25,8 +25,8 @@ namespace IssuesPresentation.FormRender
     private readonly FormDefinition        _formDef;
     private BindingMap                     _bindingsMap;
     private readonly System.Threading.Tasks.Task  _initEditors;
-    private static Action<LabeledControlVM>    _reverHadleout    = (pe) => pe.RevertValueFromSource();
-    private static Action<LabeledControlVM>    _refreshHandleout = (pe) => pe.UpdateValueSource();
+    private static Action<LabeledControlVM>    _revertHandler       = (pe) => pe.RevertValueFromSource();
+    private static Action<LabeledControlVM>    _updateSourceHandler = (pe) => pe.UpdateValueSource();
     private IssueViewModel                 _issueViewModel;
     private PropertyChangedEventHandler    _modelPropertyChanged;
     private ObservableCollection<LabeledControlVM> 
@@ -212,7 +212,7 @@ namespace IssuesPresentation.FormRender
     public void SaveCmdExecute (object parameter)
      {
       // Pushes editor values into the issue instance before saving.
-      PropertyEditors.ForEach (_refreshHandleout);
+      PropertyEditors.ForEach (_updateSourceHandler);
       if (!IssueViewModel.SaveChanges())
         MsgProvider.MsgBox (LocalizedStrings.IssueFormVm_SaveCmdExecute_Failed_to_save_the_changes, LocalizedStrings.IssueFormVm_SaveCmdExecute_Save_Object, MessageBoxButton.OK, MessageBoxImage.Error);
       // Saving can change IsNew, so every command state and the IsNew-based flags are refreshed.
@@ -266,7 +266,7 @@ namespace IssuesPresentation.FormRender
       }
     public void RevertCmdExecute (object parameter)
       {
-      PropertyEditors.ForEach (_reverHadleout);
+      PropertyEditors.ForEach (_revertHandler);
       }
 
     public bool RevertCmdCanExecute (object parameter)
