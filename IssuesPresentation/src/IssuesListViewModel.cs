@@ -1070,11 +1070,11 @@ namespace IssuesPresentation
 			// Issues only return default context menu items
 			// or consistent lists, so it's okay to do this iteration once
 			// and then only update the commands
-			Issues.ToList().ForEach(Issue =>
+			Issues.ToList().ForEach(issue =>
 			{
 				// Because issues base the commands on parameters only
 				// the command themselves stay the same
-				Issue.ContextMenuItems
+				issue.ContextMenuItems
 					.Where(itm => itm.ItemCommand != null)
 					.ToList()
 					.ForEach(itm => itm.ItemCommand.RaiseCanExecuteChanged());
