@@ -221,8 +221,7 @@ namespace PwdiProjectPresentation.ProjectShare
                         // the local copy is current; otherwise the content hash decides.
                         if (cloudFile.Properties.ContentMD5 == null && !string.IsNullOrEmpty(PsFile.ModifiedTimeStamp))
                         {
-                            var t = GetFileStamp(dest);
-                            if (t == PsFile.ModifiedTimeStamp)
+                            if (GetFileStamp(dest) == PsFile.ModifiedTimeStamp)
                                 return dest;
                         }
                         else if (cloudFile.Properties.ContentMD5 == ComputeHashMd5(dest))

@@ -91,11 +91,7 @@ namespace PwdiProjectPresentation.ProjectShare
             // The query is deferred; each enumeration calls the service again and creates new File
             // objects.
             return ProjectShareAPI.GetFiles(_projectId, IdString, out status)
-                .Select(sf =>
-                            {
-                                var psFile = new File(_projectId, ConnectClient, sf, this);
-                                return psFile;
-                            });
+                .Select(sf => new File(_projectId, ConnectClient, sf, this));
         }
 
         /// <summary>

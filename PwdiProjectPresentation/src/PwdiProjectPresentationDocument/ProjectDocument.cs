@@ -287,8 +287,7 @@ namespace PwdiProjectPresentationDocument
                 if (_origLocationToMapped == null)
                     _origLocationToMapped = new Dictionary<string, string>();
                 string docPath;
-                bool odmaid = pi.Document.Repository.RepositoryType == RepositoryType.DMS;
-                if (odmaid)
+                if (pi.Document.Repository.RepositoryType == RepositoryType.DMS)
                 {
                     string docID = pi.Document.RepositoryId;
                     var dmsc = PwdiProjectPresentationDms.Dms.Provider.GetConnectionByDocument(docID);
