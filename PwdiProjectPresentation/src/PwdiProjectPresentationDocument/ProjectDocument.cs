@@ -155,10 +155,10 @@ namespace PwdiProjectPresentationDocument
             if (hsc != System.Net.HttpStatusCode.OK)
                 return hsc;
             CheckedOut = true;
-            var x = Project.Load();
+            var objects = Project.Load();
             ReinitialiseDocumentMapping();
             if (ProjectReloaded != null)
-                ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = x, ProjectDocument = this });
+                ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = objects, ProjectDocument = this });
             return System.Net.HttpStatusCode.OK;
         }
         /// <summary>
@@ -193,9 +193,9 @@ namespace PwdiProjectPresentationDocument
                         CheckedOut = false;
                         Document.Purge();
                         Document.UpdateLocalCopy();
-                        var x = Project.Load();
+                        var objects = Project.Load();
                         if (ProjectReloaded != null)
-                            ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = x, ProjectDocument = this });
+                            ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = objects, ProjectDocument = this });
                     }
                     return hsc;
                 }
@@ -232,11 +232,11 @@ namespace PwdiProjectPresentationDocument
                         "\n" + Utils.ErrorUtils.ToErrorDescription(hsc, LocalizedStrings.ProjectDocument_Reload_Project), true);
                     return hsc;
                 }
-                var x = Project.Load();
+                var objects = Project.Load();
                 if (!docChanged)
                     ReinitialiseDocumentMapping(showReferenceCacheErrors);
                 if (ProjectReloaded != null)
-                    ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = x, ProjectDocument = this });
+                    ProjectReloaded(this, new ProjectReloadedEventArgs() { Objects = objects, ProjectDocument = this });
                 return hsc;
             }
         }
