@@ -29,16 +29,11 @@ var app = builder.Build();
 string Self(HttpRequest r) => $"{r.Scheme}://{r.Host}";
 
 // Discovery: the service base URL (no trailing slash) and the web portal base URL.
-app.MapGet("/WebService/GetUrl", (HttpRequest req, string url, string region) =>
+app.MapGet("/WebService/GetUrl", (HttpRequest req, string url) =>
 {
     var found = url == "ProjectShare.Url" ? Self(req) : url == "ProjectSharedFederatedUI.URL" ? Self(req) + "/portal/" : null;
     if (found == null) return Share.Error(404, "UrlNotFound", "Unknown url name: " + url);
-    return Share.Json(200, new JsonObject
-    {
-        ["request"] = new JsonObject { ["url"] = url, ["region"] = region },
-        ["inputs"] = new JsonObject { ["url"] = url, ["region"] = region },
-        ["result"] = new JsonObject { ["url"] = found },
-    });
+    return Share.Json(200, new JsonObject { ["result"] = new JsonObject { ["url"] = found } });
 });
 
 // The delegate token names the user.
