@@ -31,11 +31,11 @@ namespace PwdiProjectPresentation.Editors
             set {
                 _folder = value;
                 if (_folder.IsPwMapped) {
-                    var micro = Dms.Dms.Provider.GetConnectionByFolder(Folder.MappedRepositoryFolder.RepositoryId);
-                    if (micro != null) {
-                        if (!micro.IsLoggedIn) micro.Login();
-                        if (micro.IsLoggedIn) {
-                            var env = Dms.Dms.Provider.Environment.GetFolderEnvironment(Folder.MappedRepositoryFolder.RepositoryId, micro.Environments);
+                    var conn = Dms.Dms.Provider.GetConnectionByFolder(Folder.MappedRepositoryFolder.RepositoryId);
+                    if (conn != null) {
+                        if (!conn.IsLoggedIn) conn.Login();
+                        if (conn.IsLoggedIn) {
+                            var env = Dms.Dms.Provider.Environment.GetFolderEnvironment(Folder.MappedRepositoryFolder.RepositoryId, conn.Environments);
                             FolderEnvironment = env != null ? env.Name : LocalizedStrings.FolderEditorViewModel_Folder__none_;
                             OnPropertyChanged(PropertySupport.ExtractPropertyName(() => FolderEnvironment));
                             OnPropertyChanged(PropertySupport.ExtractPropertyName(() => NeedsMappingWithEnvironment));
@@ -630,10 +630,10 @@ namespace PwdiProjectPresentation.Editors
                 // Server content is loaded only when a connection for the folder exists and the
                 // login succeeds. Otherwise the folder is left unfilled with no error raised.
                 // MetaDataSource records whether the linked server folder is a project.
-                var micro = Dms.Dms.Provider.GetConnectionByFolder(Folder.MappedRepositoryFolder.RepositoryId);
-                if (micro != null) {
-                    if (!micro.IsLoggedIn) micro.Login();
-                    if (micro.IsLoggedIn) {
+                var conn = Dms.Dms.Provider.GetConnectionByFolder(Folder.MappedRepositoryFolder.RepositoryId);
+                if (conn != null) {
+                    if (!conn.IsLoggedIn) conn.Login();
+                    if (conn.IsLoggedIn) {
                         Project.PopulateDmsItems(Folder);
                         Folder.MappedRepositoryFolder.MetaDataSource = Dms.Dms.Provider.Folder.IsProject(Folder.MappedRepositoryFolder.RepositoryId);
                     }
