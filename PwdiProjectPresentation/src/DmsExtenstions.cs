@@ -83,8 +83,7 @@ namespace PwdiProjectPresentation
                 return null;
             }
 
-            var folder = new Folder(pi.MappedRepositoryFolder.RepositoryId, Dms.Provider);
-            return folder;
+            return new Folder(pi.MappedRepositoryFolder.RepositoryId, Dms.Provider);
         }
 
         public static ProjectShare.Folder GetShareFolder(this ProjectFolder pi)
@@ -746,8 +745,7 @@ namespace PwdiProjectPresentation
             const string projectWiseLocalPathPattern =
                 @"^.+\\((dms\d{5})|(d\d{7}))(\\ver\d{5})?\\[^\\]+$";
 
-            var myRegex = new Regex(projectWiseLocalPathPattern, RegexOptions.IgnoreCase);
-            return myRegex.IsMatch(sPath);
+            return new Regex(projectWiseLocalPathPattern, RegexOptions.IgnoreCase).IsMatch(sPath);
         }
 
         public static bool LooksLikeDmsVersionPath(this string sPath)
@@ -755,8 +753,7 @@ namespace PwdiProjectPresentation
             const string projectWiseLocalPathPattern =
                 @"^.+\\((dms\d{5})|(d\d{7}))(\\ver\d{5})\\[^\\]+$";
 
-            var myRegex = new Regex(projectWiseLocalPathPattern, RegexOptions.IgnoreCase);
-            return myRegex.IsMatch(sPath);
+            return new Regex(projectWiseLocalPathPattern, RegexOptions.IgnoreCase).IsMatch(sPath);
         }
 
         public static bool IsRevitServerItem(this ProjectItem pi)
@@ -813,8 +810,7 @@ namespace PwdiProjectPresentation
                     return mappedDrivePath;
                 }
                 var networkPath = sb.ToString();
-                var resolvedIntoNetworkPath = System.IO.Path.Combine(networkPath, unresolvedPath);
-                return resolvedIntoNetworkPath;
+                return System.IO.Path.Combine(networkPath, unresolvedPath);
             }
             catch
             {

@@ -233,8 +233,7 @@ namespace PwdiProjectPresentation.Editors
                 var browser = new ProjectShareBrowser {
                     ProjectShareVM = new ProjectShareVM(ProjectDocument) {Title = LocalizedStrings.FolderEditorViewModel_BrowseConnectCmdExecute_Select_Project_Share_Folder}
                 };
-                var dlgResult = browser.ShowDialog();
-                if (dlgResult == true) {
+                if (browser.ShowDialog() == true) {
                     var selectedPsFolder = browser.SelectedItem as Folder;
 
                     // Unlike the server and local browse, this always overwrites the name with the
